@@ -1,0 +1,61 @@
+using AutoMapper;
+using Dallerel.Models.Dto.Accounting.Mapping.SubLedger.Category;
+using MSPOSL2S;
+using Swashbuckle.Swagger.Annotations;
+using System;
+using System.Linq;
+using System.Web.Http;
+using SeldaVia.Common.EltarelAttributes;
+
+namespace SeldaVia.Accounting.Controllers.Mapping.SubLedger.Category
+{
+    /// <summary>
+    /// Serves the cost sub-ledger account mapping for a product category.
+    /// </summary>
+    [RoutePrefix("Api/Accounting/Mapping/SubLedger/Cost/Category")]
+    public class VoucherEngineSubCostCatController : ApiController
+    {
+        private readonly IMsPosDataClassesDataContext _dataContext;
+        private readonly IMapper _mapper;
+
+        public VoucherEngineSubCostCatController(IMsPosDataClassesDataContext dataContext, IMapper mapper)
+        {
+            _dataContext = dataContext;
+            _mapper = mapper;
+        }
+
+        /// <summary>
+        /// The route parameter name catid must match the method argument, or Web API binding fails.
+        /// </summary>
+        [HttpGet]
+        [SwaggerOperation(Tags = new[] { "Accounting / Mapping / SubLedger / Cost / Category" })]
+        [Route("GetByCategoryId/{catid}")]
+        [DynamicFilter]
+        public VoucherEngineSubCostCatDto GetByCategoryId(int catid)
+        {
+            try
+            {
+                // Any and First are two separate database queries. With duplicate category rows,
+                // the row chosen is unordered.
+                var query = _dataContext.VoucherEngineCostCategory.Where(x => x.CategoryId == catid);
+                if (query.Any())
+                    return _mapper.Map<VoucherEngineSubCostCatDto>(query.First());
+                else
+                    throw new Dallerel.Models.Exceptions.NotFoundException("VoucherEngineCostCategory not found for CategoryId:" + catid);
+            }
+            catch (Exception ex)
+            {
+                // The NotFoundException from the else branch is also caught here, so a missing
+                // mapping is logged when this setting is on.
+                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                {
+                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSubCostCatController").LogException("GetByCategoryId", ex);
+                }
+
+                // Rethrows with the original stack so the not-found error still reaches the
+                // client.
+                throw;
+            }
+        }
+    }
+}
