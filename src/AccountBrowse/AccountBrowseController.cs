@@ -5,8 +5,6 @@ using System.Web.Http;
 using AutoMapper;
 using Dallerel.Helper.Setting;
 using Dallerel.Models.Dto.Accounting;
-using Dallerel.Models.Dto.Accounting.AccountBrowse;
-using Dallerel.Models.Dto.Accounting.Cartexes;
 using Dallerel.Models.Dto.Accounting.DetailLedgerKind;
 using Dallerel.Models.Dto.Accounting.GeneralLedger;
 using Dallerel.Models.Dto.Accounting.GroupLedger;

@@ -281,8 +281,12 @@ namespace SeldaVia.Accounting.Controllers.Financial
         {
             try
             {
-                // Returns zero for every ledger id; the id argument is not used.
-                return 0M;
+                var id = customerDetailLedgerId;
+                var q = _dataContext.JournalVoucherDetail.Where(x =>
+                    x.DetailLedger1ID == id || x.DetailLedger2ID == id || x.DetailLedger3ID == id || x.DetailLedger4ID == id || x.DetailLedger5ID == id ||
+                    x.DetailLedger6ID == id || x.DetailLedger7ID == id || x.DetailLedger8ID == id || x.DetailLedger9ID == id || x.DetailLedger10ID == id ||
+                    x.DetailLedger11ID == id || x.DetailLedger12ID == id || x.DetailLedger13ID == id || x.DetailLedger14ID == id || x.DetailLedger15ID == id);
+                return q.Any() ? q.Sum(x => x.Price) : 0M;
             }
             catch (Exception ex)
             {

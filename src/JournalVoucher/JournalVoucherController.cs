@@ -29,9 +29,9 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
         ApiController,
         Common.ApiBaseOperations<JournalVoucherDto>
     {
-        private readonly IPridaLinDataClassesDataContext _dataContext;
+        private readonly IMsPosDataClassesDataContext _dataContext;
         private readonly IMapper _mapper;
-        public JournalVoucherController(IPridaLinDataClassesDataContext dataContext, IMapper mapper)
+        public JournalVoucherController(IMsPosDataClassesDataContext dataContext, IMapper mapper)
         {
             _dataContext = dataContext;
             _mapper = mapper;

@@ -111,7 +111,7 @@ public class MoaddianController : ApiController
         try
         {
             var keywordsQuery = string.Join("&", request.Keywords.Select(keyword => $"Keywords={Uri.EscapeDataString(keyword)}"));
-            string url = $"http://203.0.113.10:8095/api/services/app/AllStuffs/GetAllByKeywords?{keywordsQuery}&MaxResultCount={request.MaxResultCount}";
+            string url = $"{SettingHelper.SettingModel.EzTspBaseUrl}/api/services/app/AllStuffs/GetAllByKeywords?{keywordsQuery}&MaxResultCount={request.MaxResultCount}";
             var apiKey = SettingHelper.SettingModel.EzTspApiKey;
             using (var client = new HttpClient())
             {
@@ -148,7 +148,7 @@ public class MoaddianController : ApiController
     {
         try
         {
-            string url = "http://203.0.113.10:8095/api/services/app/Uoms/GetAll?MaxResultCount=200"; 
+            string url = $"{SettingHelper.SettingModel.EzTspBaseUrl}/api/services/app/Uoms/GetAll?MaxResultCount=200"; 
             var apiKey = SettingHelper.SettingModel.EzTspApiKey;
 
             using (var client = new HttpClient())
@@ -272,7 +272,7 @@ public class MoaddianController : ApiController
                     ErrorMessage = "",
                     IsActive = true,
                     Name = name,
-                    Address = nationalId,
+                    Address = addressTaxpayer,
                     PostalCode = postalCode,
 
                     NameTrade = ec.NameTrade,

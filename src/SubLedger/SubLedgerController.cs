@@ -17,7 +17,6 @@ using SeldaVia.Common;
 using SeldaVia.Common.EltarelAttributes;
 using Newtonsoft.Json;
 using System.Data.Linq;
-using Dallerel.Models.Dto.DetailLedgerKind;
 using FarsiLibrary.Utils;
 namespace SeldaVia.Accounting.Controllers.SubLedger
 {

@@ -11,7 +11,6 @@ using Dallerel.Models.Dto.Accounting.SubLedgerDetailLedgerKind;
 using Dallerel.EltarelLoggerCore;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
-using SeldaVia.Common.AppLog;
 using SeldaVia.Common.EltarelAttributes;
 
 namespace SeldaVia.Accounting.Controllers.SubLedgerDetailLedgerKind

@@ -10,9 +10,7 @@ using Dallerel.Models.Extensions;
 using Dallerel.EltarelLoggerCore;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
-using EltarelHelper;
 using SeldaVia.Common;
-using SeldaVia.Common.Contracts;
 using SeldaVia.Common.EltarelAttributes;
 
 namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger;

@@ -108,9 +108,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
         {
             try
             {
-                // Only negative values are rejected here, so CustomerId 0 gets past this check.
-                // DetailLedgerId below is checked with <= 0.
-                if (entity.CustomerId < 0)
+                if (entity.CustomerId <= 0)
                     throw new Exception("CustomerId is required!");
 
                 if (entity.DetailLedgerId <= 0)

@@ -1,5 +1,4 @@
 using AutoMapper;
-using Dallerel.Models.Dto.Accounting.General.DetailLedger;
 using Dallerel.Models.Dto.Accounting.Mapping.DetailLedger;
 using Dallerel.Models.Dto.Common;
 using Dallerel.Models.Exceptions;

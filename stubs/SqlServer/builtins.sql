@@ -1,0 +1,24 @@
+-- Stands in for SQL Server's built-in functions that the product's SQL and LINQ to SQL call:
+-- SCOPE_IDENTITY(), GETDATE(), NEWID(), as MariaDB functions in database dbo (the stand-in
+-- connection's default database, where unqualified function names resolve).
+CREATE DATABASE IF NOT EXISTS dbo;
+USE dbo;
+
+DELIMITER //
+
+CREATE OR REPLACE FUNCTION SCOPE_IDENTITY() RETURNS BIGINT NOT DETERMINISTIC READS SQL DATA
+BEGIN
+    RETURN LAST_INSERT_ID();
+END //
+
+CREATE OR REPLACE FUNCTION GETDATE() RETURNS DATETIME(3) NOT DETERMINISTIC NO SQL
+BEGIN
+    RETURN NOW(3);
+END //
+
+CREATE OR REPLACE FUNCTION NEWID() RETURNS CHAR(36) NOT DETERMINISTIC NO SQL
+BEGIN
+    RETURN UUID();
+END //
+
+DELIMITER ;
