@@ -76,8 +76,8 @@ namespace Stubs.SqlServer
 
         public override int ExecuteNonQuery()
         {
-            var returnValue = PrepareInner(out var isCall);
-            if (returnValue == null || !isCall)
+            var returnValue = PrepareInner();
+            if (returnValue == null)
             {
                 return _inner.ExecuteNonQuery();
             }
@@ -100,13 +100,13 @@ namespace Stubs.SqlServer
 
         public override object ExecuteScalar()
         {
-            PrepareInner(out _);
+            PrepareInner();
             return _inner.ExecuteScalar();
         }
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            var returnValue = PrepareInner(out _);
+            var returnValue = PrepareInner();
             if (returnValue != null)
             {
                 returnValue.Value = 0;
@@ -115,12 +115,12 @@ namespace Stubs.SqlServer
         }
 
         // Rewrites the text for MariaDB, cuts DateTime parameter values to the milliseconds that
-        // DATETIME(3) columns keep, and returns the return-value parameter, if any.
-        private MySqlParameter PrepareInner(out bool isCall)
+        // DATETIME(3) columns keep, and returns the parameter an EXEC assigns its result to, if any.
+        private MySqlParameter PrepareInner()
         {
-            isCall = false;
+            string returnValue = null;
             _inner.CommandText = CommandType == CommandType.Text
-                ? TSqlRewriter.Rewrite(CommandText, out isCall)
+                ? TSqlRewriter.Rewrite(CommandText, out returnValue)
                 : CommandText;
             foreach (MySqlParameter parameter in _inner.Parameters)
             {
@@ -129,8 +129,10 @@ namespace Stubs.SqlServer
                     parameter.Value = new DateTime(dateTime.Ticks - dateTime.Ticks % TimeSpan.TicksPerMillisecond, dateTime.Kind);
                 }
             }
-            return _inner.Parameters.Cast<MySqlParameter>()
-                .FirstOrDefault(p => p.Direction == ParameterDirection.ReturnValue);
+            return returnValue == null
+                ? null
+                : _inner.Parameters.Cast<MySqlParameter>().FirstOrDefault(p => string.Equals(
+                    p.ParameterName.TrimStart('@'), returnValue.TrimStart('@'), StringComparison.OrdinalIgnoreCase));
         }
 
         protected override void Dispose(bool disposing)

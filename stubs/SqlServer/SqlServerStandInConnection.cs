@@ -1,11 +1,12 @@
 // Stands in for System.Data.SqlClient.SqlConnection: takes a SQL Server connection string
 // (Data Source=host,port;Initial Catalog=...;User ID=...;Password=...), connects to MariaDB through
 // MySqlConnector and reports a SQL Server 2008 version so LINQ to SQL uses its 2008 dialect.
-using System;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Transactions;
 using MySqlConnector;
+using IsolationLevel = System.Data.IsolationLevel;
 
 namespace Stubs.SqlServer
 {
@@ -13,6 +14,7 @@ namespace Stubs.SqlServer
     {
         private string _connectionString = string.Empty;
         private string _dataSource = string.Empty;
+        private Transaction _enlisted;
 
         public SqlServerStandInConnection()
         {
@@ -37,8 +39,6 @@ namespace Stubs.SqlServer
                     Database = sql.InitialCatalog,
                     UserID = sql.UserID,
                     Password = sql.Password,
-                    ConnectionTimeout = (uint)sql.ConnectTimeout,
-                    Pooling = sql.Pooling,
                     UseAffectedRows = false,
                     AllowUserVariables = true,
                     ConvertZeroDateTime = true,
@@ -60,14 +60,29 @@ namespace Stubs.SqlServer
             Inner.ChangeDatabase(databaseName);
         }
 
+        // MySqlConnector enlists in the ambient transaction on Open, as SqlConnection does.
         public override void Open()
         {
             Inner.Open();
+            _enlisted = Transaction.Current;
         }
 
         public override void Close()
         {
             Inner.Close();
+            _enlisted = null;
+        }
+
+        // LINQ to SQL enlists again in the transaction the connection was opened in; that is
+        // already done.
+        public override void EnlistTransaction(Transaction transaction)
+        {
+            if (transaction != null && transaction.Equals(_enlisted))
+            {
+                return;
+            }
+            Inner.EnlistTransaction(transaction);
+            _enlisted = transaction;
         }
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)

@@ -17,10 +17,5 @@ namespace Stubs.SqlServer
         {
             return new SqlServerStandInConnection();
         }
-
-        public override DbCommand CreateCommand()
-        {
-            return new SqlServerStandInCommand();
-        }
     }
 }

@@ -19,14 +19,15 @@ namespace Stubs.SqlServer
         private static readonly Regex CountBig = new Regex(@"\bCOUNT_BIG\s*\(", Options);
         private static readonly Regex SelectAfterValues = new Regex(@"(\bVALUES\s*\((?:[^()']|'(?:[^']|'')*'|\([^()]*\))*\))(\s*)(?=SELECT\b)", Options);
         private static readonly Regex Dbcc = new Regex(@"\bDBCC\s+\w+\s*(?:\((?:[^()']|'(?:[^']|'')*')*\))?(?:\s*WITH\s+\w+)?", Options);
-        private static readonly Regex Exec = new Regex(@"\bEXEC(?:UTE)?\s+(?:@\w+\s*=\s*)?(?<name>(?:\[[^\]]+\]|\w+)(?:\s*\.\s*(?:\[[^\]]+\]|\w+))*)(?<args>[^;\r\n]*)", Options);
+        private static readonly Regex Exec = new Regex(@"\bEXEC(?:UTE)?\s+(?:(?<result>@\w+)\s*=\s*)?(?<name>(?:\[[^\]]+\]|\w+)(?:\s*\.\s*(?:\[[^\]]+\]|\w+))*)(?<args>[^;\r\n]*)", Options);
         private static readonly Regex NamedArgument = new Regex(@"^@\w+\s*=\s*", Options);
         private static readonly Regex Declaration = new Regex(@"^(?<name>@\w+)\s+\w+(?:\s*\([^()]*\))?(?:\s*=\s*(?<value>.+))?$", Options | RegexOptions.Singleline);
         private static readonly Regex Assignment = new Regex(@"^(?<name>@\w+)\s*=(?!=)\s*(?<value>.+)$", Options | RegexOptions.Singleline);
         private static readonly Regex UpdateTarget = new Regex(@"^UPDATE\s+(?<target>\[[^\]]+\]|\w+)\s+SET\s", Options);
         private static readonly Regex StatementStart = new Regex(@"\G(?:DECLARE|UPDATE|INSERT|DELETE|EXEC|EXECUTE|SELECT(?=\s+@\w+\s*=[^=]))\b", Options);
 
-        public static string Rewrite(string sql, out bool isCall)
+        // returnValue: the parameter an EXEC @name = proc ... assigns the procedure's result to.
+        public static string Rewrite(string sql, out string returnValue)
         {
             if (DeclareBatch.IsMatch(sql))
             {
@@ -37,16 +38,19 @@ namespace Stubs.SqlServer
             sql = CountBig.Replace(sql, "COUNT(");
             sql = SelectAfterValues.Replace(sql, "$1;$2");
             sql = Dbcc.Replace(sql, "DO 0");
-            var calls = 0;
+            string result = null;
             sql = Exec.Replace(sql, m =>
             {
-                calls++;
+                if (m.Groups["result"].Success)
+                {
+                    result = m.Groups["result"].Value;
+                }
                 var arguments = SplitTopLevel(m.Groups["args"].Value, ',')
                     .Select(a => NamedArgument.Replace(a.Trim(), string.Empty))
                     .Where(a => a.Length > 0);
                 return "CALL " + m.Groups["name"].Value + "(" + string.Join(", ", arguments) + ")";
             });
-            isCall = calls > 0;
+            returnValue = result;
             return sql;
         }
 
