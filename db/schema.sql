@@ -6,9 +6,9 @@
 
 DROP DATABASE IF EXISTS Accounting;
 DROP DATABASE IF EXISTS stock;
-CREATE DATABASE IF NOT EXISTS dbo CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
-CREATE DATABASE Accounting CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
-CREATE DATABASE stock CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+CREATE DATABASE IF NOT EXISTS dbo CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
+CREATE DATABASE Accounting CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
+CREATE DATABASE stock CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 -- ---------------------------------------------------------------------------------------------
 -- Accounting: chart of accounts
@@ -21,7 +21,7 @@ CREATE TABLE Accounting.GroupLedger (
     LatinTitle VARCHAR(200) NULL,
     Comment VARCHAR(500) NULL,
     Kind INT NOT NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.GeneralLedger (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -31,7 +31,7 @@ CREATE TABLE Accounting.GeneralLedger (
     LatinTitle VARCHAR(200) NULL,
     Comment VARCHAR(500) NULL,
     KEY IX_GeneralLedger_GroupLedgerID (GroupLedgerID)
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.SubLedger (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -47,14 +47,14 @@ CREATE TABLE Accounting.SubLedger (
     IsBudget TINYINT(1) NOT NULL,
     RequireTrackNo TINYINT(1) NOT NULL,
     KEY IX_SubLedger_GeneralLedgerID (GeneralLedgerID)
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.DetailLedgerKind (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Code INT NOT NULL,
     Title VARCHAR(200) NOT NULL,
     LatinTitle VARCHAR(200) NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.DetailLedger (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -66,7 +66,7 @@ CREATE TABLE Accounting.DetailLedger (
     Active TINYINT(1) NULL,
     KEY IX_DetailLedger_DetailLedgerKindID (DetailLedgerKindID),
     KEY IX_DetailLedger_Code (Code)
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.SubLedgerDetailLedgerKind (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -74,14 +74,14 @@ CREATE TABLE Accounting.SubLedgerDetailLedgerKind (
     DetailLedgerKindID INT NOT NULL,
     DetailLevelKind INT NOT NULL,
     KEY IX_SubLedgerDetailLedgerKind_SubLedgerID (SubLedgerID)
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.FiscalYear (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     [Year] SMALLINT NOT NULL,
     StartYear DATETIME(3) NOT NULL,
     EndYear DATETIME(3) NOT NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 -- ---------------------------------------------------------------------------------------------
 -- Accounting: vouchers
@@ -90,17 +90,17 @@ CREATE TABLE Accounting.FiscalYear (
 CREATE TABLE Accounting.JournalVoucherKind (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Title VARCHAR(200) NOT NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.JournalVoucherStateKind (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Title VARCHAR(200) NOT NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.JournalVoucherSystemKind (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Title VARCHAR(200) NOT NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE TABLE Accounting.JournalVoucherHeader (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -125,7 +125,7 @@ CREATE TABLE Accounting.JournalVoucherHeader (
     ApproverID INT NULL,
     KEY IX_JournalVoucherHeader_Branch_Date (BranchID, VoucherDate),
     KEY IX_JournalVoucherHeader_FiscalYear (FiscalYear)
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 -- Price is signed: debit positive, credit negative, so a balanced voucher sums to zero.
 CREATE TABLE Accounting.JournalVoucherDetail (
@@ -162,7 +162,7 @@ CREATE TABLE Accounting.JournalVoucherDetail (
     TrackYear INT NULL,
     TreasuryMapID INT NULL,
     KEY IX_JournalVoucherDetail_HeaderID (JournalVoucherHeaderID)
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 -- ---------------------------------------------------------------------------------------------
 -- Accounting: voucher engine (links from point-of-sale records to ledgers, sync registers)
@@ -314,14 +314,14 @@ CREATE TABLE Accounting.VoucherEngineBranchRegister (
 CREATE OR REPLACE TABLE dbo.Employee (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Number VARCHAR(50) NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.Currency (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Code VARCHAR(50) NULL,
     Description VARCHAR(200) NULL,
     ExchangeRate DOUBLE NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.Tender (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -329,22 +329,22 @@ CREATE OR REPLACE TABLE dbo.Tender (
     Description VARCHAR(200) NULL,
     CurrencyID INT NOT NULL DEFAULT 0,
     AdditionalDetailType INT NOT NULL DEFAULT 0
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.Department (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Code VARCHAR(50) NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.Category (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Code VARCHAR(50) NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.Supplier (
     ID INT AUTO_INCREMENT PRIMARY KEY,
     Code VARCHAR(50) NULL
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.Customer (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -355,7 +355,7 @@ CREATE OR REPLACE TABLE dbo.Customer (
     TotalSales DECIMAL(19,4) NOT NULL DEFAULT 0,
     TotalVisits INT NOT NULL DEFAULT 0,
     TotalSavings DECIMAL(19,4) NOT NULL DEFAULT 0
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.Item (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -363,7 +363,7 @@ CREATE OR REPLACE TABLE dbo.Item (
     Quantity DOUBLE NOT NULL DEFAULT 0,
     QuantityCommitted DOUBLE NOT NULL DEFAULT 0,
     Cost DECIMAL(19,4) NOT NULL DEFAULT 0
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.LocationItem (
     ID INT AUTO_INCREMENT PRIMARY KEY,
@@ -399,7 +399,7 @@ CREATE OR REPLACE TABLE dbo.DropPayout (
     Recipient VARCHAR(200) NULL,
     Comment VARCHAR(500) NULL,
     Amount DECIMAL(19,4) NOT NULL DEFAULT 0
-) CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
+) CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 
 CREATE OR REPLACE TABLE dbo.[Transaction] (
     ID INT AUTO_INCREMENT PRIMARY KEY,
