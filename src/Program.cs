@@ -9,13 +9,31 @@ namespace SeldaVia.Accounting
     {
         public static void Main()
         {
-            var config = new HttpSelfHostConfiguration(SettingHelper.SettingModel.BaseAddress);
-            WebApiConfig.Register(config);
-            using (var server = new HttpSelfHostServer(config))
+            using (var server = Open())
             {
-                server.OpenAsync().Wait();
                 Console.WriteLine("Listening on " + SettingHelper.SettingModel.BaseAddress);
                 Thread.Sleep(Timeout.Infinite);
+            }
+        }
+
+        private static HttpSelfHostServer Open()
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                var config = new HttpSelfHostConfiguration(SettingHelper.SettingModel.BaseAddress);
+                WebApiConfig.Register(config);
+                var server = new HttpSelfHostServer(config);
+                try
+                {
+                    server.OpenAsync().Wait();
+                    return server;
+                }
+                catch (AggregateException e) when (attempt < 5 && e.InnerException is NullReferenceException)
+                {
+                    // Mono's self-host now and then fails to start accepting on a listener it has
+                    // just opened; a new server on a new configuration starts.
+                    Console.Error.WriteLine("Self-host did not start, trying again: " + e.InnerException.Message);
+                }
             }
         }
     }

@@ -26,11 +26,15 @@ namespace MSPOSL2S
         [Column]
         public string Description { get; set; }
 
+        /// <summary>
+        /// Nullable (with AdditionalDetailType) because FinancialController reads them through a left join
+        /// that may find no tender.
+        /// </summary>
         [Column]
-        public int CurrencyID { get; set; }
+        public int? CurrencyID { get; set; }
 
         [Column]
-        public int AdditionalDetailType { get; set; }
+        public int? AdditionalDetailType { get; set; }
     }
 
     [Table(Name = "dbo.Department")]
