@@ -21,6 +21,9 @@ namespace SeldaVia.Accounting
             for (var attempt = 1; ; attempt++)
             {
                 var config = new HttpSelfHostConfiguration(SettingHelper.SettingModel.BaseAddress);
+                // Mono runs each pending receive on a pool thread that blocks until a request comes;
+                // the default (100 per processor) starves the pool until the host hangs.
+                config.MaxConcurrentRequests = 8;
                 WebApiConfig.Register(config);
                 var server = new HttpSelfHostServer(config);
                 try
