@@ -45,21 +45,21 @@ public class MappingTests
         var other = Db.Insert($"INSERT INTO {table} ({codeColumn}) VALUES (@p0)", code + "b");
         object Body(long recordId, int ledger) => new Dictionary<string, object> { [idField] = recordId, ["DetailLedgerId"] = ledger };
 
-        var created = Api.Post(url + "CreateOrUpdate", Body(id, 11));
-        Api.Post(url + "CreateOrUpdate", Body(other, 21));
-        var updated = Api.Post(url + "CreateOrUpdate", Body(id, 12));
-        Assert.Equal(((long)created["Id"], id, 12), ((long)updated["Id"], (long)updated[idField], (int)updated["DetailLedgerId"]));
+        var created = Api.Post(url + "CreateOrUpdate", Body(id, 900011));
+        Api.Post(url + "CreateOrUpdate", Body(other, 900021));
+        var updated = Api.Post(url + "CreateOrUpdate", Body(id, 900012));
+        Assert.Equal(((long)created["Id"], id, 900012), ((long)updated["Id"], (long)updated[idField], (int)updated["DetailLedgerId"]));
         Assert.Equal(1, Count($"SELECT COUNT(*) FROM Accounting.VoucherEngine{link} WHERE {idField} = @p0", id));
 
         var found = Api.Get(url + byCode + "/" + code);
-        Assert.Equal((id, 12), ((long)found[idField], (int)found["DetailLedgerId"]));
+        Assert.Equal((id, 900012), ((long)found[idField], (int)found["DetailLedgerId"]));
         if (byId != null)
-            Assert.Equal(21, (int)Api.Get(url + byId + "/" + other)["DetailLedgerId"]);
+            Assert.Equal(900021, (int)Api.Get(url + byId + "/" + other)["DetailLedgerId"]);
         Assert.Equal(notFound + "x" + code, Api.ErrorOfGet(url + byCode + "/x" + code));
 
-        Assert.Equal(idField + " is required!", Api.ErrorOfPost(url + "CreateOrUpdate", Body(0, 13)));
+        Assert.Equal(idField + " is required!", Api.ErrorOfPost(url + "CreateOrUpdate", Body(0, 900013)));
         Assert.Equal("DetailLedgerId is required!", Api.ErrorOfPost(url + "CreateOrUpdate", Body(id, 0)));
-        Assert.Equal(12, (int)Api.Get(url + byCode + "/" + code)["DetailLedgerId"]);
+        Assert.Equal(900012, (int)Api.Get(url + byCode + "/" + code)["DetailLedgerId"]);
     }
 
     [Fact]
