@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using MySqlConnector;
@@ -42,6 +43,23 @@ public static class Api
 
     public static string ErrorOfGet(string url) => Error(Send(HttpMethod.Get, url));
     public static string ErrorOfPost(string url, object body) => Error(Send(HttpMethod.Post, url, body));
+    public static string ErrorOfDelete(string url) => Error(Send(HttpMethod.Delete, url));
+
+    /// <summary>What the zipped jobs take: gzip-compressed UTF-8 JSON, as base64.</summary>
+    public static string Zip(object value)
+    {
+        using var output = new MemoryStream();
+        using (var gzip = new GZipStream(output, CompressionMode.Compress))
+            gzip.Write(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)));
+        return Convert.ToBase64String(output.ToArray());
+    }
+
+    /// <summary>The text of a zipped reply (base64 of gzip).</summary>
+    public static string Unzip(string base64)
+    {
+        using var gzip = new GZipStream(new MemoryStream(Convert.FromBase64String(base64)), CompressionMode.Decompress);
+        return new StreamReader(gzip).ReadToEnd();
+    }
 }
 
 /// <summary>Puts rows that no endpoint writes straight into MariaDB, with parameters.</summary>
@@ -49,14 +67,9 @@ public static class Db
 {
     private static readonly string ConnectionString = Environment.GetEnvironmentVariable("DB_URL") ?? "Server=127.0.0.1;Port=3316;User ID=pos;Password=pos;Database=dbo";
 
-    public static long Insert(string sql, params object[] values)
-    {
-        using var connection = new MySqlConnection(ConnectionString);
-        connection.Open();
-        using var command = new MySqlCommand(sql + "; SELECT LAST_INSERT_ID();", connection);
-        for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-        return Convert.ToInt64(command.ExecuteScalar());
-    }
+    public static long Insert(string sql, params object[] values) => Count(sql + "; SELECT LAST_INSERT_ID();", values);
+
+    public static long Count(string sql, params object[] values) => Convert.ToInt64(Scalar(sql, values));
 
     public static object Scalar(string sql, params object[] values)
     {

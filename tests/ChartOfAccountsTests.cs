@@ -15,7 +15,6 @@ public class ChartOfAccountsTests
     private static int U() => Db.Unique();
     private static int Id(JToken t) => (int)t["Id"];
     private static int[] Ids(JToken list) => list.Select(Id).OrderBy(x => x).ToArray();
-    private static string DeleteError(string url) => Api.Error(Api.Send(HttpMethod.Delete, url));
 
     private static JToken Group(int code) => Api.Post(GL + "CreateOrUpdate", new { Code = code, Title = "G" + code, Kind = 1 });
     private static JToken General(int code, int group) => Api.Post(GE + "CreateOrUpdate", new { Code = code, Title = "E" + code, GroupLedgerID = group });
@@ -48,7 +47,7 @@ public class ChartOfAccountsTests
         Assert.Equal(2, (int)Api.Get(GL + "GetListOfAllWithLookup").Single(x => Id(x) == id)["Kind"]);
 
         Api.Delete(GL + "DeleteById/" + other);
-        Assert.Equal("GroupLedger Id not found:" + other, DeleteError(GL + "DeleteById/" + other));
+        Assert.Equal("GroupLedger Id not found:" + other, Api.ErrorOfDelete(GL + "DeleteById/" + other));
         Assert.Equal("GroupLedger Id not found:" + other, Api.ErrorOfGet(GL + "GetById/" + other));
         Assert.Equal("GroupLedger Id not found:" + other, Api.ErrorOfPost(GL + "CreateOrUpdate", new { Id = other, Title = "x" }));
         Assert.Equal("GroupLedger Code not found:" + c2, Api.ErrorOfGet(GL + "GetByCode/" + c2));
@@ -77,7 +76,7 @@ public class ChartOfAccountsTests
 
         Api.Delete(GE + "DeleteById/" + g2);
         Assert.Equal("GeneralLedger Id not found:" + g2, Api.ErrorOfGet(GE + "GetById/" + g2));
-        Assert.Equal("GeneralLedger Id not found:" + g2, DeleteError(GE + "DeleteById/" + g2));
+        Assert.Equal("GeneralLedger Id not found:" + g2, Api.ErrorOfDelete(GE + "DeleteById/" + g2));
         Assert.Equal("GeneralLedger Code not found:" + c2, Api.ErrorOfGet(GE + "GetByCode/" + c2));
     }
 
@@ -105,7 +104,7 @@ public class ChartOfAccountsTests
         Api.Delete(SL + "DeleteById/" + id1);
         Api.Delete(SL + "DeleteById/" + id2);
         Assert.Equal("SubLedger Id not found:" + id1, Api.ErrorOfGet(SL + "GetById/" + id1));
-        Assert.Equal("SubLedger Id not found:" + id1, DeleteError(SL + "DeleteById/" + id1));
+        Assert.Equal("SubLedger Id not found:" + id1, Api.ErrorOfDelete(SL + "DeleteById/" + id1));
         Assert.Equal("SubLedger Code not found:" + c1, Api.ErrorOfGet(SL + "GetByCode/" + c1));
         Assert.Equal("SubLedger not found with GeneralLedger Code:" + ec, Api.ErrorOfGet(SL + "GetByGeneralLedgerCode/" + ec));
         Assert.Equal("SubLedger not found with GroupLedger Code:" + gc, Api.ErrorOfGet(SL + "GetByGroupLedgerCode/" + gc));
@@ -189,7 +188,7 @@ public class ChartOfAccountsTests
         Api.Delete(DK + "DeleteById/" + id);
         // GetById answers null for an unknown id; delete and update say not found.
         Assert.Equal(JTokenType.Null, Api.Get(DK + "GetById/" + id).Type);
-        Assert.Equal("DetailLedgerKind Id not found:" + id, DeleteError(DK + "DeleteById/" + id));
+        Assert.Equal("DetailLedgerKind Id not found:" + id, Api.ErrorOfDelete(DK + "DeleteById/" + id));
         Assert.Equal("DetailLedgerKind Id not found:" + id, Api.ErrorOfPost(DK + "CreateOrUpdate", new { Id = id, Title = "x" }));
     }
 
@@ -218,7 +217,7 @@ public class ChartOfAccountsTests
         Assert.Equal("DetailLedger Title not found:", Api.ErrorOfPost(DL + "GetByTitle", new { Title = "" }));
 
         Api.Delete(DL + "DeleteById/" + d2);
-        Assert.Equal($"DetailLedger Id:{d2} not found!", DeleteError(DL + "DeleteById/" + d2));
+        Assert.Equal($"DetailLedger Id:{d2} not found!", Api.ErrorOfDelete(DL + "DeleteById/" + d2));
         Assert.Equal("DetailLedger Id not found:" + d2, Api.ErrorOfGet(DL + "GetById/" + d2));
         Assert.Equal("DetailLedger Code not found:" + c2, Api.ErrorOfGet(DL + "GetByCode/" + c2));
         Assert.Equal("DetailLedger Title not found:" + word + "2", Api.ErrorOfPost(DL + "GetByTitle", new { Title = word + "2" }));
@@ -268,9 +267,7 @@ public class ChartOfAccountsTests
         int on = Id(Detail(k)), off = Id(Detail(k, false));
         JToken[] Unzip(bool justActive)
         {
-            var zipped = Convert.FromBase64String((string)Api.Get(DL + "GetListOfAllZip64/" + justActive));
-            using var reader = new StreamReader(new GZipStream(new MemoryStream(zipped), CompressionMode.Decompress));
-            return JArray.Parse(reader.ReadToEnd()).Where(x => (int)x["DetailLedgerKindId"] == k).OrderBy(Id).ToArray();
+            return JArray.Parse(Api.Unzip((string)Api.Get(DL + "GetListOfAllZip64/" + justActive))).Where(x => (int)x["DetailLedgerKindId"] == k).OrderBy(Id).ToArray();
         }
 
         Assert.Equal(new[] { on }, Unzip(true).Select(Id));
@@ -313,7 +310,7 @@ public class ChartOfAccountsTests
 
         Db.Insert("INSERT INTO Accounting.JournalVoucherHeader (BranchID, StateKind, SystemKind, JournalVoucherKindID, VoucherDate, CreationDate, " +
             "FiscalYear, FiscalMonth, VoucherNo, FixNo, DailyNo, TotalPrice, WriterID, EditorID) VALUES (1, 1, 1, 1, NOW(), NOW(), 1403, 1, 1, 1, 1, 0, 1, 1)");
-        Assert.Equal(Refused, DeleteError(A + "Coding/DeleteCoding"));
+        Assert.Equal(Refused, Api.ErrorOfDelete(A + "Coding/DeleteCoding"));
         Assert.Equal(b, Id(Api.Get(GL + "GetByCode/" + gb)));
 
         Db.Scalar("DELETE FROM Accounting.JournalVoucherHeader");

@@ -22,7 +22,6 @@ public class FinancialTests
         return ((code + offset) % 1000000).ToString("D6");
     }
 
-    private static long Count(string sql, params object[] values) => Convert.ToInt64(Db.Scalar(sql, values));
 
     [Fact]
     public void GetTenderInformationOfBatchId_lists_the_batch_totals_with_tender_and_currency()
@@ -136,12 +135,12 @@ public class FinancialTests
         Assert.Equal((HttpStatusCode.OK, "true"), Api.Send(HttpMethod.Get, Url + "ClearAllTransactions/" + Otp(), null, Manager));
 
         Assert.Equal("13/0", Db.Scalar("SELECT CONCAT(Quantity, '/', QuantityCommitted) FROM Item WHERE ID = @p0", item));
-        Assert.Equal(0, Count(@"SELECT (SELECT COUNT(*) FROM [Transaction]) + (SELECT COUNT(*) FROM TenderEntry) + (SELECT COUNT(*) FROM DropPayout)
+        Assert.Equal(0, Db.Count(@"SELECT (SELECT COUNT(*) FROM [Transaction]) + (SELECT COUNT(*) FROM TenderEntry) + (SELECT COUNT(*) FROM DropPayout)
             + (SELECT COUNT(*) FROM ItemReceipt) + (SELECT COUNT(*) FROM stock.PurchaseOrderHeader)"));
-        Assert.Equal(0, Count("SELECT LastClosingBalance + AccountBalance + TotalSales + TotalVisits + TotalSavings FROM Customer WHERE ID = @p0", customer));
-        Assert.Equal(0, Count("SELECT CurrentBatchNumber + ZZBatchNumber FROM Register WHERE ID = @p0", register));
-        Assert.Equal(0, Count("SELECT TransactionEntryID FROM Serial WHERE ID = @p0", serial));
-        Assert.Equal(0, Count("SELECT COUNT(*) FROM InventoryTransferLog WHERE [Type] <> 12"));
+        Assert.Equal(0, Db.Count("SELECT LastClosingBalance + AccountBalance + TotalSales + TotalVisits + TotalSavings FROM Customer WHERE ID = @p0", customer));
+        Assert.Equal(0, Db.Count("SELECT CurrentBatchNumber + ZZBatchNumber FROM Register WHERE ID = @p0", register));
+        Assert.Equal(0, Db.Count("SELECT TransactionEntryID FROM Serial WHERE ID = @p0", serial));
+        Assert.Equal(0, Db.Count("SELECT COUNT(*) FROM InventoryTransferLog WHERE [Type] <> 12"));
         Assert.Equal($"0:13:{item}:2.5000,1:4:{at1}:2.5000,2:6:{at2}:2.5000", Db.Scalar(
             "SELECT GROUP_CONCAT(CONCAT(LocationID, ':', Quantity, ':', ReferenceID, ':', Cost) ORDER BY LocationID) FROM InventoryTransferLog WHERE ItemID = @p0 AND [Type] = 12", item));
     }
@@ -166,7 +165,7 @@ public class FinancialTests
             Assert.Equal(role, Api.Error(Api.Send(HttpMethod.Get, Url + job + Otp(), null, "clerk:clerk-pass")));
             Assert.Equal(wrongCode, Api.Error(Api.Send(HttpMethod.Get, Url + job + Otp(1), null, Manager)));
         }
-        Assert.Equal(1, Count("SELECT COUNT(*) FROM DropPayout WHERE BatchID = @p0", batch));
+        Assert.Equal(1, Db.Count("SELECT COUNT(*) FROM DropPayout WHERE BatchID = @p0", batch));
         Assert.Equal("10/3", Db.Scalar("SELECT CONCAT(Quantity, '/', QuantityCommitted) FROM Item WHERE ID = @p0", item));
     }
 }

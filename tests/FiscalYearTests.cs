@@ -11,7 +11,6 @@ public class FiscalYearTests
         (int)Api.Post(F + "CreateOrUpdate", new { Year = year, StartYear = start, EndYear = end })["Id"];
     private static DateTime Start(short? year) => (DateTime)Api.Post(F + "GetStartOfFiscalYear", new { FiscalYear = year });
     private static DateTime End(short? year) => (DateTime)Api.Post(F + "GetEndOfFiscalYear", new { FiscalYear = year });
-    private static string DeleteError(string url) => Api.Error(Api.Send(HttpMethod.Delete, url));
 
     [Fact]
     public void CreateOrUpdate_get_current_start_end_list_and_delete()
@@ -39,7 +38,7 @@ public class FiscalYearTests
             Api.Delete(F + "DeleteFiscalYearByExactYear/" + year);
             Assert.Equal(0, (int)Api.Post(F + "GetListOfAllPagination", new { Filter = year.ToString(), PageSize = 1, Page = 1 })["TotalCount"]);
             Assert.Equal($"fiscal year not found!:{year}", Api.ErrorOfGet(F + "GetFiscalYearByYear/" + year));
-            Assert.Equal($"Fiscal Year:{year} not found!", DeleteError(F + "DeleteFiscalYearByExactYear/" + year));
+            Assert.Equal($"Fiscal Year:{year} not found!", Api.ErrorOfDelete(F + "DeleteFiscalYearByExactYear/" + year));
         }
         finally
         {

@@ -36,19 +36,11 @@ public class JournalVoucherTests
     private static int State(int id) => (int)Api.Get(J + "GetById/" + id)["StateKind"];
     private static (int, decimal)[] Lines(JToken lines) => lines.Select(l => ((int)l["RowNo"], (decimal)l["Price"])).OrderBy(l => l.Item1).ToArray();
 
-    private static string Zip(object body)
-    {
-        using var output = new MemoryStream();
-        using (var gzip = new GZipStream(output, CompressionMode.Compress)) gzip.Write(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body)));
-        return Convert.ToBase64String(output.ToArray());
-    }
-
     /// <summary>Posts body zipped as the raw request text; the reply is the zipped dictionary of refused ids.</summary>
     private static Dictionary<int, string> Zipped(string action, object body)
     {
-        var reply = (string)Api.Post(J + action, new StringContent(Zip(body)));
-        using var gzip = new GZipStream(new MemoryStream(Convert.FromBase64String(reply)), CompressionMode.Decompress);
-        return JsonConvert.DeserializeObject<Dictionary<int, string>>(new StreamReader(gzip).ReadToEnd());
+        var reply = (string)Api.Post(J + action, new StringContent(Api.Zip(body)));
+        return JsonConvert.DeserializeObject<Dictionary<int, string>>(Api.Unzip(reply));
     }
 
     [Fact]
@@ -81,12 +73,12 @@ public class JournalVoucherTests
     public void CreateOrUpdateZipped_inserts_and_updates_from_a_gzip_body()
     {
         var v = V(U(), Day1 + "10:00:00", null, 7, -7);
-        var id = (int)Api.Post(J + "CreateOrUpdateZipped", Zip(v))["Id"];
+        var id = (int)Api.Post(J + "CreateOrUpdateZipped", Api.Zip(v))["Id"];
         Assert.Equal(new[] { (9, -7m), (10, 7m) }, Lines(Api.Get(J + "GetById/" + id)["JournalVoucherDetailList"]));
         v["Id"] = id;
         v["JournalVoucherDetailList"][0]["Price"] = 8;
         v["JournalVoucherDetailList"][1]["Price"] = -8;
-        Api.Post(J + "CreateOrUpdateZipped", Zip(v));
+        Api.Post(J + "CreateOrUpdateZipped", Api.Zip(v));
         Assert.Equal(new[] { (9, -8m), (10, 8m) }, Lines(Api.Get(J + "GetDetailViewByHeaderId/" + id)));
     }
 

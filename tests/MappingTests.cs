@@ -12,18 +12,6 @@ public class MappingTests
     private const string Po = "Api/Accounting/Mapping/JournalVoucher/PurchaseOrder/";
     private const string Sale = "Api/Accounting/Mapping/JournalVoucher/SaleReturn/";
 
-    /// <summary>The body the sync jobs take: gzip-compressed UTF-8 JSON, sent as the base64 string Web API binds to byte[].</summary>
-    private static string Zip(object value)
-    {
-        using var output = new MemoryStream();
-        using (var gzip = new GZipStream(output, CompressionMode.Compress))
-            gzip.Write(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)));
-        return Convert.ToBase64String(output.ToArray());
-    }
-
-    private static string DeleteError(string url) => Api.Error(Api.Send(HttpMethod.Delete, url));
-
-    private static long Count(string sql, params object[] values) => Convert.ToInt64(Db.Scalar(sql, values));
 
     // Each detail-ledger link: insert, a second call for the same record only changes the ledger,
     // lookups by the record's code (through the join) and by id, unknown code, and both ids required
@@ -49,7 +37,7 @@ public class MappingTests
         Api.Post(url + "CreateOrUpdate", Body(other, 900021));
         var updated = Api.Post(url + "CreateOrUpdate", Body(id, 900012));
         Assert.Equal(((long)created["Id"], id, 900012), ((long)updated["Id"], (long)updated[idField], (int)updated["DetailLedgerId"]));
-        Assert.Equal(1, Count($"SELECT COUNT(*) FROM Accounting.VoucherEngine{link} WHERE {idField} = @p0", id));
+        Assert.Equal(1, Db.Count($"SELECT COUNT(*) FROM Accounting.VoucherEngine{link} WHERE {idField} = @p0", id));
 
         var found = Api.Get(url + byCode + "/" + code);
         Assert.Equal((id, 900012), ((long)found[idField], (int)found["DetailLedgerId"]));
@@ -108,13 +96,13 @@ public class MappingTests
         int branch = Db.Unique(), po = Db.Unique(), voucher = Db.Unique();
         var row = new JObject { ["BranchNumber"] = branch, ["FiscalYear"] = 1403, ["POId"] = po, ["POFixNo"] = 7, ["VoucherId"] = voucher,
             ["VoucherNumber"] = 11, ["VoucherFixNumber"] = 12, ["UserId"] = 3, ["InsertDt"] = "2024-05-01T10:00:00" };
-        var created = Api.Post(Po + "CreateOrUpdate", Zip(row));
+        var created = Api.Post(Po + "CreateOrUpdate", Api.Zip(row));
         row["Id"] = created["Id"];
         row["VoucherNumber"] = 21;
-        Api.Post(Po + "CreateOrUpdate", Zip(row));
+        Api.Post(Po + "CreateOrUpdate", Api.Zip(row));
         var found = Api.Get(Po + "GetByVoucherId/" + voucher);
         Assert.Equal(((long)created["Id"], po, 21, 12), ((long)found["Id"], (int)found["POId"], (int)found["VoucherNumber"], (int)found["VoucherFixNumber"]));
-        Assert.Equal("PoSync not found for Id:" + int.MaxValue, Api.ErrorOfPost(Po + "CreateOrUpdate", Zip(new { Id = int.MaxValue })));
+        Assert.Equal("PoSync not found for Id:" + int.MaxValue, Api.ErrorOfPost(Po + "CreateOrUpdate", Api.Zip(new { Id = int.MaxValue })));
 
         var ignored = Api.Get($"{Po}IgnorePOId/{branch}/1403/8/{po + 1}");
         Assert.Equal((-1, -1, -1, 0, 8), ((int)ignored["VoucherId"], (int)ignored["VoucherNumber"], (int)ignored["VoucherFixNumber"], (int)ignored["UserId"], (int)ignored["POFixNo"]));
@@ -123,11 +111,11 @@ public class MappingTests
             Api.ErrorOfGet($"{Po}IgnorePOId/{branch}/1403/9/{po + 1}"));
 
         // Ids not yet synced in this branch (ignored ones count as synced), in input order, duplicates kept.
-        var fresh = Api.Post($"{Po}GetSyncPOList/{branch}", Zip(new[] { po + 2, po, po + 1, po + 3, po + 2 }));
+        var fresh = Api.Post($"{Po}GetSyncPOList/{branch}", Api.Zip(new[] { po + 2, po, po + 1, po + 3, po + 2 }));
         Assert.Equal(new[] { po + 2, po + 3, po + 2 }, fresh.Select(t => (int)t));
-        Assert.Equal(new[] { po }, Api.Post($"{Po}GetSyncPOList/{branch + 1}", Zip(new[] { po })).Select(t => (int)t));
+        Assert.Equal(new[] { po }, Api.Post($"{Po}GetSyncPOList/{branch + 1}", Api.Zip(new[] { po })).Select(t => (int)t));
 
-        Assert.Equal($"PoSync not found for VoucherId:{voucher} & FiscalYear:1402", DeleteError($"{Po}DeleteByVoucherId/1402/{voucher}"));
+        Assert.Equal($"PoSync not found for VoucherId:{voucher} & FiscalYear:1402", Api.ErrorOfDelete($"{Po}DeleteByVoucherId/1402/{voucher}"));
         Api.Delete($"{Po}DeleteByVoucherId/1403/{voucher}");
         Assert.Equal("PoSync not found for VoucherId:" + voucher, Api.ErrorOfGet(Po + "GetByVoucherId/" + voucher));
     }
@@ -138,23 +126,23 @@ public class MappingTests
         int branch = Db.Unique(), batch = Db.Unique(), voucher = Db.Unique();
         var row = new JObject { ["BranchNumber"] = branch, ["FiscalYear"] = 1403, ["BatchId"] = batch, ["VoucherId"] = voucher,
             ["VoucherNumber"] = 31, ["VocherFixNumber"] = 32, ["UserId"] = 5, ["InsertDt"] = "2024-06-01T09:00:00" };
-        var created = Api.Post(Sale + "CreateOrUpdate", Zip(row));
+        var created = Api.Post(Sale + "CreateOrUpdate", Api.Zip(row));
         row["Id"] = created["Id"];
         row["VocherFixNumber"] = 42;
-        Api.Post(Sale + "CreateOrUpdate", Zip(row));
+        Api.Post(Sale + "CreateOrUpdate", Api.Zip(row));
         var found = Api.Get(Sale + "GetByVoucherId/" + voucher);
         Assert.Equal(((long)created["Id"], batch, 31, 42), ((long)found["Id"], (int)found["BatchId"], (int)found["VoucherNumber"], (int)found["VocherFixNumber"]));
-        Assert.Equal("SaleSync not found for Id:" + int.MaxValue, Api.ErrorOfPost(Sale + "CreateOrUpdate", Zip(new { Id = int.MaxValue })));
+        Assert.Equal("SaleSync not found for Id:" + int.MaxValue, Api.ErrorOfPost(Sale + "CreateOrUpdate", Api.Zip(new { Id = int.MaxValue })));
 
         var ignored = Api.Get($"{Sale}IgnoreBatchId/{branch}/1403/{batch + 1}");
         Assert.Equal((batch + 1, -1, -1, -1, 0), ((int)ignored["BatchId"], (int)ignored["VoucherId"], (int)ignored["VoucherNumber"], (int)ignored["VocherFixNumber"], (int)ignored["UserId"]));
         Assert.Equal($"سند فروش و برگشت از فروش به بچ{batch + 1} در سال مالی 1403 در شماره شعبه {branch} پیش ازین ارسال شده است",
             Api.ErrorOfGet($"{Sale}IgnoreBatchId/{branch}/1403/{batch + 1}"));
 
-        var fresh = Api.Post($"{Sale}GetSyncBatchList/{branch}", Zip(new[] { batch + 2, batch, batch + 1, batch + 3, batch + 2 }));
+        var fresh = Api.Post($"{Sale}GetSyncBatchList/{branch}", Api.Zip(new[] { batch + 2, batch, batch + 1, batch + 3, batch + 2 }));
         Assert.Equal(new[] { batch + 2, batch + 3, batch + 2 }, fresh.Select(t => (int)t));
 
-        Assert.Equal($"SaleSync not found for VoucherId:{voucher} & FiscalYear:1402", DeleteError($"{Sale}DeleteByVoucherId/1402/{voucher}"));
+        Assert.Equal($"SaleSync not found for VoucherId:{voucher} & FiscalYear:1402", Api.ErrorOfDelete($"{Sale}DeleteByVoucherId/1402/{voucher}"));
         Api.Delete($"{Sale}DeleteByVoucherId/1403/{voucher}");
         Assert.Equal("SaleSync not found for VoucherId:" + voucher, Api.ErrorOfGet(Sale + "GetByVoucherId/" + voucher));
     }
@@ -165,7 +153,7 @@ public class MappingTests
         int branch = Db.Unique(), batch = Db.Unique();
         Db.Scalar("DELETE FROM Accounting.VoucherEngineBranchRegister");
         Api.Get($"{Sale}IgnoreBatchId/{branch + 1}/1403/{batch}");
-        var ids = Zip(new[] { batch, batch + 1 });
+        var ids = Api.Zip(new[] { batch, batch + 1 });
 
         Assert.Equal(new[] { batch, batch + 1 }, Api.Post($"{Sale}GetSyncBatchList/{branch}", ids).Select(t => (int)t));
         Db.Insert("INSERT INTO Accounting.VoucherEngineBranchRegister () VALUES ()");
