@@ -34,8 +34,9 @@ namespace SeldaVia.Accounting
                 catch (AggregateException e) when (attempt < 5 && e.InnerException is NullReferenceException)
                 {
                     // Mono's self-host now and then fails to start accepting on a listener it has
-                    // just opened; a new server on a new configuration starts.
+                    // just opened; once that listener is closed, a new server on a new configuration starts.
                     Console.Error.WriteLine("Self-host did not start, trying again: " + e.InnerException.Message);
+                    server.CloseAsync().Wait();
                 }
             }
         }
