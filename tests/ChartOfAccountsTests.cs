@@ -38,10 +38,10 @@ public class ChartOfAccountsTests
         int c1 = U(), c2 = U();
         var id = Id(Api.Post(GL + "CreateOrUpdate", new { Code = c1, Title = "G", LatinTitle = "L", Comment = "C", Kind = 2 }));
         var other = Id(Group(c2));
-        // Only the title is sent: the stored row keeps the rest; the answer echoes the request.
-        Assert.Equal(0, (int)Api.Post(GL + "CreateOrUpdate", new { Id = id, Title = "G2" })["Code"]);
-        var row = Api.Get(GL + "GetById/" + id);
-        Assert.Equal((c1, "G2", "L", "C", 2), ((int)row["Code"], (string)row["Title"], (string)row["LatinTitle"], (string)row["Comment"], (int)row["Kind"]));
+        // Only the title is sent: the stored row keeps the rest, and the answer is the stored row.
+        var answer = Api.Post(GL + "CreateOrUpdate", new { Id = id, Title = "G2" });
+        foreach (var row in new[] { answer, Api.Get(GL + "GetById/" + id) })
+            Assert.Equal((c1, "G2", "L", "C", 2), ((int)row["Code"], (string)row["Title"], (string)row["LatinTitle"], (string)row["Comment"], (int)row["Kind"]));
         Assert.Equal(other, Id(Api.Get(GL + "GetByCode/" + c2)));
         Assert.Contains(Api.Get(GL + "GetListOfAll/true"), x => Id(x) == other);
         Assert.Equal(2, (int)Api.Get(GL + "GetListOfAllWithLookup").Single(x => Id(x) == id)["Kind"]);
@@ -60,8 +60,9 @@ public class ChartOfAccountsTests
         int a = Id(Group(ga)), b = Id(Group(gb));
         var g1 = Id(Api.Post(GE + "CreateOrUpdate", new { Code = c1, Title = "E", LatinTitle = "L", Comment = "C", GroupLedgerID = a }));
         var g2 = Id(General(c2, b));
-        // Only GroupLedgerID is sent: the ledger moves to group b and keeps its other fields.
-        Api.Post(GE + "CreateOrUpdate", new { Id = g1, GroupLedgerID = b });
+        // Only GroupLedgerID is sent: the ledger moves to group b and keeps its other fields, which the answer shows.
+        var answer = Api.Post(GE + "CreateOrUpdate", new { Id = g1, GroupLedgerID = b });
+        Assert.Equal((c1, "E", "L", "C", b), ((int)answer["Code"], (string)answer["Title"], (string)answer["LatinTitle"], (string)answer["Comment"], (int)answer["GroupLedgerID"]));
         var row = Api.Get(GE + "GetById/" + g1);
         Assert.Equal((c1, "E", "L", "C", b, "G" + gb), ((int)row["Code"], (string)row["Title"], (string)row["LatinTitle"],
             (string)row["Comment"], (int)row["GroupLedgerID"], (string)row["GroupLedgerTitle"]));
@@ -201,8 +202,9 @@ public class ChartOfAccountsTests
         var word = "W" + U();
         var d1 = Id(Api.Post(DL + "CreateOrUpdate", new { Code = c1, Title = "T", LatinTitle = "L", Comment = "C", DetailLedgerKindId = k }));
         var d2 = Id(Api.Post(DL + "CreateOrUpdate", new { Code = c2, Title = word + "2", DetailLedgerKindId = k, Active = false }));
-        // Only the title is sent: the answer echoes the request, the row keeps the rest.
-        Assert.Equal(0, (long)Api.Post(DL + "CreateOrUpdate", new { Id = d1, Title = word })["Code"]);
+        // Only the title is sent: the row keeps the rest, and the answer is the stored row.
+        var answer = Api.Post(DL + "CreateOrUpdate", new { Id = d1, Title = word });
+        Assert.Equal((c1, word, "L", "C", k), ((long)answer["Code"], (string)answer["Title"], (string)answer["LatinTitle"], (string)answer["Comment"], (int)answer["DetailLedgerKindId"]));
         var row = Api.Get(DL + "GetById/" + d1);
         Assert.Equal((c1, word, "L", "C", "K" + kc), ((long)row["Code"], (string)row["Title"], (string)row["LatinTitle"],
             (string)row["Comment"], (string)row["DetailLedgerKindTitle"]));

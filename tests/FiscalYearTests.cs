@@ -21,9 +21,9 @@ public class FiscalYearTests
         try
         {
             var id = Create(year, start, end);
-            // Only EndYear is sent: the stored year and start stay; the answer echoes the request.
+            // Only EndYear is sent: the stored year and start stay, and the answer is the stored row.
             var answer = Api.Post(F + "CreateOrUpdate", new { Id = id, EndYear = end.AddDays(-1) });
-            Assert.Equal(JTokenType.Null, answer["Year"].Type);
+            Assert.Equal((year, start), ((short)answer["Year"], (DateTime)answer["StartYear"]));
             var row = Api.Get(F + "GetFiscalYearByYear/" + year);
             Assert.Equal((id, start, end.AddDays(-1)), ((int)row["Id"], (DateTime)row["StartYear"], (DateTime)row["EndYear"]));
             Assert.Equal(id, (int)Api.Get(F + "GetCurrentFiscalYear")["Id"]);

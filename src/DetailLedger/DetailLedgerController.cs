@@ -58,9 +58,9 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 					// ContinueOnConflict lets the submit try all pending changes before reporting
 					// any conflicts.
 					_dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-					// The response is mapped from the request, not the stored row, so fields the
-					// caller left null come back null even though the row keeps its values.
-					response = _mapper.Map<DetailLedgerDto>(entity);
+					// The response is mapped from the stored row, so fields the caller left null
+					// come back with the values the row keeps.
+					response = _mapper.Map<DetailLedgerDto>(spList);
 				}
 				else
 				{
@@ -107,9 +107,8 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 					if (entity.Code > 0) spList.Code = entity.Code;
 					if (entity.DetailLedgerKindId > 0) spList.DetailLedgerKindID = entity.DetailLedgerKindId;
 					_dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-					// As in CreateOrUpdate, the response mirrors the request rather than the saved
-					// row.
-					response = _mapper.Map<DetailLedgerDto>(entity);
+					// As in CreateOrUpdate, the response mirrors the saved row.
+					response = _mapper.Map<DetailLedgerDto>(spList);
 				}
 				else
 				{

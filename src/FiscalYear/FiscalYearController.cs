@@ -250,10 +250,9 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
                     if (entity.EndYear != null) item.EndYear = entity.EndYear.Value;
                     if (entity.Year != null) item.Year = entity.Year.Value;
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    // The response is mapped from the request, not from the saved row, so fields
-                    // left null in the request come back null even though the stored values did
-                    // not change.
-                    var r = _mapper.Map<FiscalYearDto>(entity);
+                    // The response is mapped from the saved row, so fields left null in the
+                    // request come back with their stored values.
+                    var r = _mapper.Map<FiscalYearDto>(item);
                     return r;
                 }
 

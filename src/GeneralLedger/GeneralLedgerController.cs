@@ -67,7 +67,7 @@ namespace SeldaVia.Accounting.Controllers.GeneralLedger
                     if (entity.GroupLedgerID > 0) dbRow.GroupLedgerID = entity.GroupLedgerID;
 
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    return _mapper.Map<GeneralLedgerDto>(entity);
+                    return _mapper.Map<GeneralLedgerDto>(dbRow);
                 }
 
                 // The row is built field by field, so only these five values come from the client.

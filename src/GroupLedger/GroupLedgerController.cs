@@ -66,7 +66,7 @@ namespace SeldaVia.Accounting.Controllers.GroupLedger
                     // With ContinueOnConflict, LINQ to SQL tries every pending change first and
                     // then reports all concurrency conflicts together in one exception.
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    return _mapper.Map<GroupLedgerDto>(entity);
+                    return _mapper.Map<GroupLedgerDto>(dbRow);
                 }
                 // On insert the whole DTO is mapped, so any field the client omits is stored with
                 // the DTO's default value.

@@ -43,12 +43,10 @@ namespace SeldaVia.Accounting
             CreateMap<CreateOrUpdateDetailLedgerKindDto, MSPOSL2S.DetailLedgerKind>();
             CreateMap<MSPOSL2S.DetailLedger, DetailLedgerDto>();
             CreateMap<DetailLedgerDto, MSPOSL2S.DetailLedger>();
-            CreateMap<CreateOrUpdateDetailLedgerDto, DetailLedgerDto>();
 
             // Fiscal year
             CreateMap<MSPOSL2S.FiscalYear, FiscalYearDto>();
             CreateMap<CreateOrUpdateFiscalYearDto, MSPOSL2S.FiscalYear>();
-            CreateMap<CreateOrUpdateFiscalYearDto, FiscalYearDto>();
 
             // Journal vouchers
             CreateMap<MSPOSL2S.JournalVoucherHeader, JournalVoucherDto>();
