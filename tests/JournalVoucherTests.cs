@@ -64,6 +64,13 @@ public class JournalVoucherTests
         Assert.Equal(3, Api.Post(J + "GetListOfAllPagination", new { PageSize = 5, Page = 1, Filter = filter })["Result"]
             .Single(x => (int)x["Id"] == id)["JournalVoucherDetailList"].Count());
 
+        // A voucher without a detail list is saved and updated with no lines.
+        var bare = V(branch, Day1 + "12:00:00");
+        bare["JournalVoucherDetailList"] = null;
+        bare["Id"] = Create(bare);
+        Assert.Equal((int)bare["Id"], Create(bare));
+        Assert.Empty(Api.Get(J + "GetById/" + bare["Id"])["JournalVoucherDetailList"]);
+
         Assert.Equal("No JournalVoucher found with id:0", Api.ErrorOfGet(J + "GetById/0"));
         Assert.Equal("No JournalVoucherDetail found with header id:0", Api.ErrorOfGet(J + "GetDetailViewByHeaderId/0"));
         Assert.Equal("No JournalVoucherHeader found with id:0", Api.ErrorOfGet(J + "GetHeaderViewByHeaderId/0"));
@@ -80,6 +87,10 @@ public class JournalVoucherTests
         v["JournalVoucherDetailList"][1]["Price"] = -8;
         Api.Post(J + "CreateOrUpdateZipped", Api.Zip(v));
         Assert.Equal(new[] { (9, -8m), (10, 8m) }, Lines(Api.Get(J + "GetDetailViewByHeaderId/" + id)));
+        v["JournalVoucherDetailList"] = null;
+        Assert.Equal(id, (int)Api.Post(J + "CreateOrUpdateZipped", Api.Zip(v))["Id"]);
+        v["Id"] = 0;
+        Api.Post(J + "CreateOrUpdateZipped", Api.Zip(v));
     }
 
     [Fact]
@@ -88,7 +99,7 @@ public class JournalVoucherTests
         int b = U();
         var a = V(b, Day1 + "09:00:00");
         int ia = Create(a), ib = Create(V(b, Day1 + "10:00:00")), ic = Create(V(b, Day1 + "11:00:00")), id = Create(V(b, Day2 + "09:00:00"));
-        Create(V(U(), Day1 + "09:00:00"));
+        int b2 = U(), io = Create(V(b2, Day1 + "09:00:00"));
         Assert.Equal(new[] { 1, 2, 3, 1 }, Of("DailyNo", ia, ib, ic, id));
         int Max(string date, int branch) => (int)Api.Post(J + "GetMaxDailyNumber", new { VoucherDateTime = date, StoreNumber = branch });
         Assert.Equal((4, 2, 1), (Max(Day1 + "23:59:00", b), Max(Day2 + "00:00:00", b), Max("2025-12-03T00:00:00", b)));
@@ -97,6 +108,10 @@ public class JournalVoucherTests
         a["VoucherDate"] = Day2 + "12:00:00";
         Api.Post(J + "CreateOrUpdate", a);
         Assert.Equal(new[] { 2, 1, 2, 1 }, Of("DailyNo", ia, ib, ic, id));
+
+        // The same day in another branch: numbered after that branch's voucher, and branch b's day closes up.
+        Api.Post(J + "CreateOrUpdate", V(b2, Day1 + "10:00:00", new { Id = ib }));
+        Assert.Equal(new[] { 1, 2, 1 }, Of("DailyNo", io, ib, ic));
     }
 
     [Fact]
@@ -137,8 +152,10 @@ public class JournalVoucherTests
         Assert.Equal(new Dictionary<int, string> { [unbal] = Unbalanced(no), [0] = Missing(0) }, refused);
         Assert.Equal((1014, 1011), (State(bal), State(unbal)));
         Assert.Equal(Confirmed(no), Zipped("SetStateKindByIds", new { HeaderIds = new[] { bal }, StateId = 1012 })[bal]);
-        Assert.Empty(Zipped("SetStateKindByIds", new { HeaderIds = new[] { bal }, StateId = 1015 }));
-        Assert.Equal(1012, State(bal));
+        int draft = Create(V(b, Day1 + "10:00:00", new { VoucherNo = no }, 5, -5));
+        Assert.Empty(Zipped("SetStateKindByIds", new { HeaderIds = new[] { bal, draft }, StateId = 1015 }));
+        // 1015 goes back to 1012 only for a confirmed voucher, as in SetStateKindById.
+        Assert.Equal((1012, 1015), (State(bal), State(draft)));
     }
 
     [Fact]
@@ -181,7 +198,7 @@ public class JournalVoucherTests
         int b = U(), k = U();
         short fy = Year();
         var one = Create(V(b, Day1 + "09:00:00", new { VoucherNo = 10, SystemKind = k, StateKind = k, WriterID = k, JournalVoucherKindID = k }));
-        var two = Create(V(b, "2025-12-05T09:00:00", new { VoucherNo = 20, FiscalYear = fy }));
+        var two = Create(V(b, "2025-12-05T09:00:00", new { VoucherNo = 20, FiscalYear = fy, CreationDate = "2025-11-20T08:00:00" }));
         int[] F(object filter)
         {
             var f = JObject.FromObject(filter);
@@ -200,6 +217,7 @@ public class JournalVoucherTests
         Assert.Equal(new[] { one }, F(new { TypeList = new[] { s } }));
         Assert.Equal(new[] { one }, F(new { OwnList = new[] { s } }));
         Assert.Equal(new[] { one }, F(new { KindList = new[] { s } }));
-        Assert.Equal("1404/09/14", (string)Api.Post(J + "GetByFilter", new { BranchList = new[] { b }, FiscalYears = new[] { fy } })[0]["VoucherShamsiDate"]);
+        var found = Api.Post(J + "GetByFilter", new { BranchList = new[] { b }, FiscalYears = new[] { fy } })[0];
+        Assert.Equal(("1404/09/14", "1404/08/29"), ((string)found["VoucherShamsiDate"], (string)found["CreationShamsiDate"]));
     }
 }

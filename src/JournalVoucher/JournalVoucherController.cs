@@ -75,8 +75,8 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
 
                             DateTime? oldDate = null;
                             var oldBranchId = 0;
-                            // IF you change the voucher date, you should maintain the daily number of both old and new bundle
-                            if (dt.VoucherDate != input.VoucherDate)
+                            // IF you change the voucher date or branch, you should maintain the daily number of both old and new bundle
+                            if (dt.VoucherDate != input.VoucherDate || dt.BranchID != input.BranchID)
                             {
                                 oldDate = dt.VoucherDate;
                                 oldBranchId = dt.BranchID;
@@ -107,7 +107,7 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
                             _dataContext.JournalVoucherDetail.DeleteAllOnSubmit(deleteData);
                             _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
-                            foreach (JournalVoucherDetailDto item in input.JournalVoucherDetailList)
+                            foreach (JournalVoucherDetailDto item in input.JournalVoucherDetailList ?? new List<JournalVoucherDetailDto>())
                             {
                                 var detail = new JournalVoucherDetail
                                 {
@@ -218,7 +218,7 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
 
                         input.Id = journalVoucherHeader.Id;
 
-                        foreach (JournalVoucherDetailDto item in journalVoucherDetailList)
+                        foreach (JournalVoucherDetailDto item in journalVoucherDetailList ?? new List<JournalVoucherDetailDto>())
                         {
 
                             var detail = new JournalVoucherDetail
@@ -325,8 +325,8 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
 
                             DateTime? oldDate = null;
                             var oldBranchId = 0;
-                            // IF you change the voucher date, you should maintain the daily number of both old and new bundle
-                            if (dt.VoucherDate != input.VoucherDate)
+                            // IF you change the voucher date or branch, you should maintain the daily number of both old and new bundle
+                            if (dt.VoucherDate != input.VoucherDate || dt.BranchID != input.BranchID)
                             {
                                 oldDate = dt.VoucherDate;
                                 oldBranchId = dt.BranchID;
@@ -357,7 +357,7 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
                             _dataContext.JournalVoucherDetail.DeleteAllOnSubmit(deleteData);
                             _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
-                            foreach (JournalVoucherDetailDto item in input.JournalVoucherDetailList)
+                            foreach (JournalVoucherDetailDto item in input.JournalVoucherDetailList ?? new List<JournalVoucherDetailDto>())
                             {
                                 var detail = new JournalVoucherDetail
                                 {
@@ -468,7 +468,7 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
 
                         input.Id = journalVoucherHeader.Id;
 
-                        foreach (JournalVoucherDetailDto item in journalVoucherDetailList)
+                        foreach (JournalVoucherDetailDto item in journalVoucherDetailList ?? new List<JournalVoucherDetailDto>())
                         {
 
                             var detail = new JournalVoucherDetail
@@ -656,7 +656,7 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
                     FiscalYear = x.FiscalYear,
                     TotalDebit = null,
                     TotalCredit = null,
-                    CreationShamsiDate = x.VoucherShamsiDate
+                    CreationShamsiDate = x.CreationShamsiDate
 
                 }).ToList();
             }
@@ -991,10 +991,10 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
                         }
 
 
-                        entity.StateKind = body.StateId;
-
-                        if (body.StateId == 1015)
+                        if (body.StateId == 1015 && (entity.StateKind == 1013 || entity.StateKind == 1014))
                             entity.StateKind = 1012;
+                        else
+                            entity.StateKind = body.StateId;
 
                         _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
                     }
