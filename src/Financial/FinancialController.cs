@@ -163,11 +163,11 @@ namespace SeldaVia.Accounting.Controllers.Financial
                 // they are emptied.
                 _dataContext.ExecuteCommand("-- Update [dbo].[ItemReceipt] table\r\nUPDATE [dbo].[ItemReceipt]\r\nSET [SyncGUID] = NEWID()\r\nWHERE [SyncGUID] IS NULL;\r\n\r\n-- Update [dbo].[ItemReceiptEntry] table\r\nUPDATE [dbo].[ItemReceiptEntry]\r\nSET [SyncGUID] = NEWID()\r\nWHERE [SyncGUID] IS NULL;\r\n");
 
-                using TransactionScope tsTransactionScope = new TransactionScope();
+                using TransactionScope tsTransactionScope = new TransactionScope(TransactionScopeOption.Required, TimeSpan.FromMinutes(10));
 
                 {
-                    // Ten minutes, because the whole clearing script goes to the server as one
-                    // batch and can run long on large tables.
+                    // Ten minutes, as for the scope, because the whole clearing script goes to
+                    // the server as one batch and can run long on large tables.
                     _dataContext.CommandTimeout = 600;
                     // All statements from the writer run in a single call: quantity fixes first,
                     // then the dbo tables, then the stock-schema tables, in the order they were
