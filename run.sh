@@ -10,9 +10,9 @@ RUN=${RUN_DIR:-/tmp/seldavia-run}
 DB_PORT=3316
 
 install() {
-    if ! command -v mono >/dev/null || ! command -v mariadbd >/dev/null || ! command -v oathtool >/dev/null; then
+    if ! command -v mono >/dev/null || ! command -v mariadbd >/dev/null || ! command -v oathtool >/dev/null || ! command -v openssl >/dev/null; then
         apt-get update
-        DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete mariadb-server oathtool
+        DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete mariadb-server oathtool openssl
     fi
 }
 
@@ -24,9 +24,9 @@ stop() {
     bash stubs/SqlServer/mariadb.sh stop "$RUN/db" || true
 }
 
-wait_for() { # url
+wait_for() { # url [curl options]
     for _ in $(seq 1 120); do
-        curl -s -o /dev/null "$1" && return 0
+        curl -s -o /dev/null "$@" && return 0
         sleep 1
     done
     echo "not answering: $1" >&2
@@ -42,11 +42,19 @@ start() {
     bash stubs/SqlServer/mariadb.sh load "$RUN/db" stubs/SqlServer/builtins.sql db/schema.sql
     dotnet build src/SeldaVia.Accounting.csproj -c Release -nologo -v q
     dotnet build stubs/Catalogue/Catalogue.csproj -c Release -nologo -v q
-    dotnet stubs/Catalogue/bin/Release/net10.0/Catalogue.dll --urls http://127.0.0.1:5081 >"$RUN/catalogue.log" 2>&1 &
+    # The catalogue is served over HTTPS with a certificate made for this run, which only the
+    # API's Mono trusts (a certificate store of its own under $RUN/config).
+    openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
+        -keyout "$RUN/catalogue.key" -out "$RUN/catalogue.crt" 2>/dev/null
+    rm -rf "$RUN/config"
+    XDG_CONFIG_HOME="$RUN/config" cert-sync --quiet --user "$RUN/catalogue.crt" >/dev/null
+    dotnet stubs/Catalogue/bin/Release/net10.0/Catalogue.dll --urls https://localhost:5081 \
+        --Kestrel:Certificates:Default:Path="$RUN/catalogue.crt" --Kestrel:Certificates:Default:KeyPath="$RUN/catalogue.key" >"$RUN/catalogue.log" 2>&1 &
     echo $! >"$RUN/catalogue.pid"
+    export XDG_CONFIG_HOME="$RUN/config"
     MONO_IOMAP=all mono src/bin/Release/net48/SeldaVia.Accounting.exe >"$RUN/api.log" 2>&1 &
     echo $! >"$RUN/api.pid"
-    wait_for http://127.0.0.1:5081/
+    wait_for https://localhost:5081/ --cacert "$RUN/catalogue.crt"
     wait_for http://127.0.0.1:5080/
     echo "API on http://127.0.0.1:5080/ (log: $RUN/api.log); stop with: bash run.sh stop"
 }

@@ -47,10 +47,11 @@ public class MoaddianTests
         Assert.Equal("عدد", (string)uoms.Single(u => (string)u["Code"] == "1627")["Name"]);
     }
 
-    // The catalogue refuses another bearer key: a second API instance with a wrong EzTspApiKey
-    // (a copy of the running one's build and configuration) reports the failure.
+    // A second API instance (a copy of the running one's build and configuration) with a wrong
+    // EzTspApiKey, which the catalogue refuses, and a memory id the tax system does not know,
+    // so its initialisation fails: the jobs report both, and the API keeps running.
     [Fact]
-    public async Task Catalogue_jobs_report_a_refused_key()
+    public async Task Wrong_catalogue_key_and_unregistered_memory_id_are_reported()
     {
         var root = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(root.FullName, "src/bin/Release/net48/SeldaVia.Accounting.exe"))) root = root.Parent!;
@@ -68,6 +69,7 @@ public class MoaddianTests
         var settings = config.Descendants("appSettings").Elements("add").ToList();
         settings.Single(a => (string)a.Attribute("key") == "BaseAddress").SetAttributeValue("value", address);
         settings.Single(a => (string)a.Attribute("key") == "EzTspApiKey").SetAttributeValue("value", "wrong-key");
+        settings.Single(a => (string)a.Attribute("key") == "MoadianMemoryId").SetAttributeValue("value", "ZZZZZZ");
         config.Save(configFile);
 
         var start = new ProcessStartInfo("mono", Path.Combine(bin, "SeldaVia.Accounting.exe")) { WorkingDirectory = root.FullName, RedirectStandardOutput = true, RedirectStandardError = true };
@@ -89,6 +91,10 @@ public class MoaddianTests
             Assert.Equal("Failed to retrieve UOMs: Unauthorized", await Error(await client.GetAsync(M + "GetUoms")));
             var body = new StringContent("{\"Keywords\":[\"tea\"],\"MaxResultCount\":5}", System.Text.Encoding.UTF8, "application/json");
             Assert.Equal("Failed to retrieve items: Unauthorized", await Error(await client.PostAsync(M + "GetAllByKeywords", body)));
+            Assert.Equal("The memory id 'ZZZZZZ' is not registered with the tax system.", await Error(await client.GetAsync(M + "GetEconomicCodeInformation/10320987654")));
+            Assert.Equal("\"خطا;ارتباط با سامانه مودیان برقرار نمی باشد لطفا بررسی نمایید;error;0\"", await client.GetStringAsync(M + "GetInquiryResultAsync/" + Guid.NewGuid()));
+            await Task.Delay(1000);
+            Assert.False(api.HasExited, "the second API stopped");
         }
         finally
         {

@@ -221,7 +221,8 @@ public class MoaddianController : ApiController
 
             var serverInformation = TaxApiService.Instance.TaxApis.GetServerInformation();
 
-            RequestTheToken();
+            if (!RequestTheToken())
+                return false;
 
             var fiscal = TaxApiService.Instance.TaxApis.GetFiscalInformation(memoryId);
 
@@ -244,7 +245,7 @@ public class MoaddianController : ApiController
     {
         try
         {
-            CheckInit();
+            await CheckInit();
             var ec = await TaxApiService.Instance.TaxApis.GetEconomicCodeInformationAsync(codeEghtesadi);
 
             if (ec == null)
@@ -300,7 +301,7 @@ public class MoaddianController : ApiController
         }
     }
 
-    private async void CheckInit()
+    private async Task CheckInit()
     {
         await Task.Run(InitTaxSystem);
     }
@@ -318,7 +319,7 @@ public class MoaddianController : ApiController
             var tcs = new TaskCompletionSource<string>();
             try
             {
-                CheckInit();
+                await CheckInit();
 
                 var inquiryResults =
                        await TaxApiService.Instance.TaxApis.InquiryByReferenceIdAsync(new List<string> { referenceId });
@@ -349,8 +350,13 @@ public class MoaddianController : ApiController
                         case "NOT_FOUND":
                             tcs.SetResult("خطا;صورت حسابی با این مشخصات یافت نشد;error;1");
                             break;
+                        default:
+                            tcs.SetResult("وضعیت نامشخص;وضعیت صورت حساب در سامانه نامشخص است: " + status + ";warning;0");
+                            break;
                     }
                 }
+                else
+                    tcs.SetResult("خطا;صورت حسابی با این مشخصات یافت نشد;error;1");
             }
             catch (Exception)
             {
@@ -383,7 +389,7 @@ public class MoaddianController : ApiController
                 throw new Exception("مجوز مودیان برای شما صادر نشده است");
             }
 
-            CheckInit();
+            await CheckInit();
 
             try
             {
@@ -564,7 +570,7 @@ public class MoaddianController : ApiController
                 throw new Exception("مجوز مودیان برای شما صادر نشده است");
             }
 
-            CheckInit();
+            await CheckInit();
 
             try
             {

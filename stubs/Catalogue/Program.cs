@@ -1,7 +1,7 @@
 // Stand-in for the goods/units catalogue server (an ABP application) that MoaddianController
-// calls over HTTP: serves the two paths it uses from catalogue.json, in the ABP answer envelope,
+// calls over HTTPS: serves the two paths it uses from catalogue.json, in the ABP answer envelope,
 // to callers with the right bearer key (CATALOGUE_API_KEY, else the data file's apiKey).
-// Listens on the URL given by --urls.
+// Listens on the URL given by --urls, with the certificate given by --Kestrel:Certificates:Default:Path/KeyPath.
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc;
 
