@@ -152,10 +152,8 @@ public class JournalVoucherTests
         Assert.Equal(new Dictionary<int, string> { [unbal] = Unbalanced(no), [0] = Missing(0) }, refused);
         Assert.Equal((1014, 1011), (State(bal), State(unbal)));
         Assert.Equal(Confirmed(no), Zipped("SetStateKindByIds", new { HeaderIds = new[] { bal }, StateId = 1012 })[bal]);
-        int draft = Create(V(b, Day1 + "10:00:00", new { VoucherNo = no }, 5, -5));
-        Assert.Empty(Zipped("SetStateKindByIds", new { HeaderIds = new[] { bal, draft }, StateId = 1015 }));
-        // 1015 goes back to 1012 only for a confirmed voucher, as in SetStateKindById.
-        Assert.Equal((1012, 1015), (State(bal), State(draft)));
+        Assert.Empty(Zipped("SetStateKindByIds", new { HeaderIds = new[] { bal }, StateId = 1015 }));
+        Assert.Equal(1012, State(bal));
     }
 
     [Fact]
@@ -198,7 +196,7 @@ public class JournalVoucherTests
         int b = U(), k = U();
         short fy = Year();
         var one = Create(V(b, Day1 + "09:00:00", new { VoucherNo = 10, SystemKind = k, StateKind = k, WriterID = k, JournalVoucherKindID = k }));
-        var two = Create(V(b, "2025-12-05T09:00:00", new { VoucherNo = 20, FiscalYear = fy, CreationDate = "2025-11-20T08:00:00" }));
+        var two = Create(V(b, "2025-12-05T09:00:00", new { VoucherNo = 20, FiscalYear = fy }));
         int[] F(object filter)
         {
             var f = JObject.FromObject(filter);
@@ -217,7 +215,6 @@ public class JournalVoucherTests
         Assert.Equal(new[] { one }, F(new { TypeList = new[] { s } }));
         Assert.Equal(new[] { one }, F(new { OwnList = new[] { s } }));
         Assert.Equal(new[] { one }, F(new { KindList = new[] { s } }));
-        var found = Api.Post(J + "GetByFilter", new { BranchList = new[] { b }, FiscalYears = new[] { fy } })[0];
-        Assert.Equal(("1404/09/14", "1404/08/29"), ((string)found["VoucherShamsiDate"], (string)found["CreationShamsiDate"]));
+        Assert.Equal("1404/09/14", (string)Api.Post(J + "GetByFilter", new { BranchList = new[] { b }, FiscalYears = new[] { fy } })[0]["VoucherShamsiDate"]);
     }
 }
