@@ -40,8 +40,8 @@ namespace SeldaVia.Accounting.Controllers.Coding
             {
                 // Select(x => x) adds no filter; the whole table is read when the mapper
                 // enumerates the query, so a database error surfaces inside this try block.
-                var cuurrencyKinds = _dataContext.JournalVoucherStateKind.Select(x => x);
-                return _mapper.Map<List<JournalVoucherStateKindDto>>(cuurrencyKinds);
+                var stateKinds = _dataContext.JournalVoucherStateKind.Select(x => x);
+                return _mapper.Map<List<JournalVoucherStateKindDto>>(stateKinds);
             }
             catch (Exception ex)
             {
@@ -62,8 +62,8 @@ namespace SeldaVia.Accounting.Controllers.Coding
             {
                 // Every voucher kind is returned; the order is whatever the database yields, since
                 // no OrderBy is applied.
-                var cuurrencyKinds = _dataContext.JournalVoucherKind.Select(x => x);
-                return _mapper.Map<List<JournalVoucherKindDto>>(cuurrencyKinds);
+                var voucherKinds = _dataContext.JournalVoucherKind.Select(x => x);
+                return _mapper.Map<List<JournalVoucherKindDto>>(voucherKinds);
             }
             catch (Exception ex)
             {
@@ -84,8 +84,8 @@ namespace SeldaVia.Accounting.Controllers.Coding
             {
                 // Every source system kind is returned unfiltered and unordered, the same as the
                 // other two lists.
-                var cuurrencyKinds = _dataContext.JournalVoucherSystemKind.Select(x => x);
-                return _mapper.Map<List<JournalVoucherSystemKindDto>>(cuurrencyKinds);
+                var systemKinds = _dataContext.JournalVoucherSystemKind.Select(x => x);
+                return _mapper.Map<List<JournalVoucherSystemKindDto>>(systemKinds);
             }
             catch (Exception ex)
             {

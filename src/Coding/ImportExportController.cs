@@ -64,10 +64,10 @@ namespace SeldaVia.Accounting.Controllers.Coding
         {
             try
             {
-                var jourmanyls = _dataContext.JournalVoucherHeader.Select(x => x);
+                var voucherHeaders = _dataContext.JournalVoucherHeader.Select(x => x);
                 // Any voucher header blocks the reset, even if its lines point to no ledger, so
                 // vouchers must be deleted first.
-                if (jourmanyls.Any())
+                if (voucherHeaders.Any())
                 {
                     throw new Exception("پيش از تغيير كدينگ كليه اسناد قبلی می بايست حذف شود");
                 }
