@@ -8,6 +8,7 @@ using CodeSmith.Data.Linq;
 using Dallerel.Helper.HelperClasses;
 using Dallerel.Helper.Setting;
 using Dallerel.Models.Dto.Accounting.DetailLedger;
+using Dallerel.Models.Dto.Common;
 using Dallerel.Models.Exceptions;
 using Dallerel.EltarelLoggerCore;
 using MSPOSL2S;
@@ -32,8 +33,8 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 		[HttpPost]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("CreateOrUpdate")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public DetailLedgerDto CreateOrUpdate([FromBody]DetailLedgerDto entity)
 		{
 			DetailLedgerDto response;
@@ -42,25 +43,25 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 				// An Id above zero means update; zero or negative means insert.
 				if (entity.Id > 0)
 				{
-					var spList = _dataContext.DetailLedger.FirstOrDefault(x => x.Id == entity.Id);
-					if (spList == null)
+					var detailLedger = _dataContext.DetailLedger.FirstOrDefault(x => x.Id == entity.Id);
+					if (detailLedger == null)
 					{
 						throw new NotFoundException("DetailLedger Id not found:" + entity.Id);
 					}
 					// Partial update: a null string or a non-positive Code or kind leaves the
 					// stored value as it is, so this endpoint cannot clear a text field or set
 					// Code to zero.
-					if (entity.Title != null) spList.Title = entity.Title;
-					if (entity.Comment != null) spList.Comment = entity.Comment;
-					if (entity.LatinTitle != null) spList.LatinTitle = entity.LatinTitle;
-					if (entity.Code > 0) spList.Code = entity.Code;
-					if (entity.DetailLedgerKindId > 0) spList.DetailLedgerKindID = entity.DetailLedgerKindId;
+					if (entity.Title != null) detailLedger.Title = entity.Title;
+					if (entity.Comment != null) detailLedger.Comment = entity.Comment;
+					if (entity.LatinTitle != null) detailLedger.LatinTitle = entity.LatinTitle;
+					if (entity.Code > 0) detailLedger.Code = entity.Code;
+					if (entity.DetailLedgerKindId > 0) detailLedger.DetailLedgerKindID = entity.DetailLedgerKindId;
 					// ContinueOnConflict lets the submit try all pending changes before reporting
 					// any conflicts.
 					_dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 					// The response is mapped from the stored row, so fields the caller left null
 					// come back with the values the row keeps.
-					response = _mapper.Map<DetailLedgerDto>(spList);
+					response = _mapper.Map<DetailLedgerDto>(detailLedger);
 				}
 				else
 				{
@@ -85,8 +86,8 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 		[HttpPost]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("CreateOrUpdateByLength")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public DetailLedgerDto CreateOrUpdateByLength([FromBody]CreateOrUpdateDetailLedgerDto entity)
 		{
 			DetailLedgerDto response;
@@ -94,21 +95,21 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 			{
 				if (entity.Id > 0)
 				{
-					var spList = _dataContext.DetailLedger.FirstOrDefault(x => x.Id == entity.Id);
-					if (spList == null)
+					var detailLedger = _dataContext.DetailLedger.FirstOrDefault(x => x.Id == entity.Id);
+					if (detailLedger == null)
 					{
 						throw new NotFoundException("DetailLedger Id not found:" + entity.Id);
 					}
 					// Same partial update rule as CreateOrUpdate: null or non-positive values keep
 					// what is stored.
-					if (entity.Title != null) spList.Title = entity.Title;
-					if (entity.Comment != null) spList.Comment = entity.Comment;
-					if (entity.LatinTitle != null) spList.LatinTitle = entity.LatinTitle;
-					if (entity.Code > 0) spList.Code = entity.Code;
-					if (entity.DetailLedgerKindId > 0) spList.DetailLedgerKindID = entity.DetailLedgerKindId;
+					if (entity.Title != null) detailLedger.Title = entity.Title;
+					if (entity.Comment != null) detailLedger.Comment = entity.Comment;
+					if (entity.LatinTitle != null) detailLedger.LatinTitle = entity.LatinTitle;
+					if (entity.Code > 0) detailLedger.Code = entity.Code;
+					if (entity.DetailLedgerKindId > 0) detailLedger.DetailLedgerKindID = entity.DetailLedgerKindId;
 					_dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 					// As in CreateOrUpdate, the response mirrors the saved row.
-					response = _mapper.Map<DetailLedgerDto>(spList);
+					response = _mapper.Map<DetailLedgerDto>(detailLedger);
 				}
 				else
 				{
@@ -145,19 +146,19 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 		[HttpDelete]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("DeleteById/{id}")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public IHttpActionResult DeleteById(int id)
 		{
 			IHttpActionResult response;
 			try
 			{
-				var spList = _dataContext.DetailLedger.Where(x => x.Id == id);
+				var detailLedgers = _dataContext.DetailLedger.Where(x => x.Id == id);
 				// Checking first turns a missing id into a NotFoundException instead of a submit
 				// that deletes nothing.
-				if (!spList.Any())
+				if (!detailLedgers.Any())
 					throw new NotFoundException($"DetailLedger Id:{id} not found!");
-				_dataContext.DetailLedger.DeleteAllOnSubmit(spList);
+				_dataContext.DetailLedger.DeleteAllOnSubmit(detailLedgers);
 				_dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 				response = Ok();
 			}
@@ -173,23 +174,23 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 		[HttpGet]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetByCode/{code}")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public DetailLedgerDto GetByCode(long code)
 		{
 			DetailLedgerDto response;
 			try
 			{
 				// If several rows share a code, only the first one returned is used.
-				var spList = _dataContext.DetailLedger
+				var detailLedger = _dataContext.DetailLedger
 					.Include(x => x.DetailLedgerKind)
 					.FirstOrDefault(x => x.Code == code);
-				if (spList == null)
+				if (detailLedger == null)
 				{
 					throw new NotFoundException("DetailLedger Code not found:" + code);
 				}
 
-				response = _mapper.Map<DetailLedgerDto>(spList);
+				response = _mapper.Map<DetailLedgerDto>(detailLedger);
 			}
 			catch (Exception e)
 			{
@@ -203,22 +204,22 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 		[HttpGet]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetById/{id}")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public DetailLedgerDto GetById(int id)
 		{
 			DetailLedgerDto response;
 			try
 			{
-				var spList = _dataContext.DetailLedger
+				var detailLedger = _dataContext.DetailLedger
 					.Include(x => x.DetailLedgerKind)
 					.FirstOrDefault(x => x.Id == id);
-				if (spList == null)
+				if (detailLedger == null)
 				{
 					throw new NotFoundException("DetailLedger Id not found:" + id);
 				}
 
-				response = _mapper.Map<DetailLedgerDto>(spList);
+				response = _mapper.Map<DetailLedgerDto>(detailLedger);
 			}
 			catch (Exception e)
 			{
@@ -232,8 +233,8 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 		[HttpPost]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetByFilter")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public List<DetailLedgerDto> GetByFilter([FromBody]DetailLedgerGetByFilterDto dto)
 		{
 			List<DetailLedgerDto> response;
@@ -241,24 +242,24 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 			{
 				// Typed as IEnumerable, so the Where calls below run in memory over every loaded
 				// row rather than in SQL.
-				IEnumerable<MSPOSL2S.DetailLedger> spList =
+				IEnumerable<MSPOSL2S.DetailLedger> detailLedgers =
 					_dataContext.DetailLedger.Include(x => x.DetailLedgerKind);
 
 				// Only a true Active narrows the list; null or false returns active and inactive
 				// ledgers alike.
 				if (dto.Active is true)
-					spList = spList.Where(x => !x.Active.HasValue || x.Active.HasValue && x.Active.Value); // default is active
+					detailLedgers = detailLedgers.Where(x => !x.Active.HasValue || x.Active.HasValue && x.Active.Value); // default is active
 
 				if (dto.DetailLedgerKindId.HasValue)
-					spList = spList.Where(x => x.DetailLedgerKindID == dto.DetailLedgerKindId.Value);
+					detailLedgers = detailLedgers.Where(x => x.DetailLedgerKindID == dto.DetailLedgerKindId.Value);
 
 				if (!string.IsNullOrEmpty(dto.Title))
 				{
 					// Title must match exactly here, unlike GetByTitle, which matches a substring.
-					spList = spList.Where(x => x.Title == dto.Title);
+					detailLedgers = detailLedgers.Where(x => x.Title == dto.Title);
 				}
 
-				response = _mapper.Map<List<DetailLedgerDto>>(spList);
+				response = _mapper.Map<List<DetailLedgerDto>>(detailLedgers);
 			}
 			catch (Exception e)
 			{
@@ -272,26 +273,26 @@ namespace SeldaVia.Accounting.Controllers.DetailLedger
 		[HttpGet]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetBySubLedgerId/{subLedgerId}/{detailLevelKind}")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public List<DetailLedgerDto> GetBySubLedgerId(int subLedgerId, int detailLevelKind)
 		{
 			try
 			{
 				// ExecuteQuery sends the {0} and {1} placeholders as parameters, not as text
 				// pasted into the SQL.
-				var spList = _dataContext.ExecuteQuery(typeof(MSPOSL2S.DetailLedger),
+				var detailLedgers = _dataContext.ExecuteQuery(typeof(MSPOSL2S.DetailLedger),
 					@"SELECT * FROM Accounting.DetailLedger AS dl
 WHERE dl.DetailLedgerKindID IN (SELECT sldlk.DetailLedgerKindID FROM Accounting.SubLedgerDetailLedgerKind AS sldlk
 WHERE sldlk.SubLedgerID={0} AND sldlk.DetailLevelKind={1})", subLedgerId, detailLevelKind)
 					.Cast<MSPOSL2S.DetailLedger>().ToList();
 				// An empty result is reported as NotFoundException rather than an empty list.
-				if (!spList.Any())
+				if (!detailLedgers.Any())
 				{
 					throw new NotFoundException($"no detailLedger found with SubLedgerId:{subLedgerId} & DetailLevelKind:{detailLevelKind}");
 				}
 
-				return _mapper.Map<List<DetailLedgerDto>>(spList);
+				return _mapper.Map<List<DetailLedgerDto>>(detailLedgers);
 			}
 			catch (Exception e)
 			{
@@ -304,15 +305,15 @@ WHERE sldlk.SubLedgerID={0} AND sldlk.DetailLevelKind={1})", subLedgerId, detail
 		[HttpGet]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetBySubLedgerCode/{subLedgerCode}/{detailLevelKind}")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public List<DetailLedgerDto> GetBySubLedgerCode(int subLedgerCode, int detailLevelKind)
 		{
 			try
 			{
 				// Same query as GetBySubLedgerId, but the sub-ledger is found by its Code through
 				// a join.
-				var spList = _dataContext.ExecuteQuery(typeof(MSPOSL2S.DetailLedger),
+				var detailLedgers = _dataContext.ExecuteQuery(typeof(MSPOSL2S.DetailLedger),
 						@"SELECT * FROM Accounting.DetailLedger AS dl
 WHERE dl.DetailLedgerKindID IN (SELECT sldlk.DetailLedgerKindID FROM Accounting.SubLedgerDetailLedgerKind AS sldlk
 JOIN Accounting.SubLedger AS sl ON sl.ID = sldlk.SubLedgerID
@@ -320,12 +321,12 @@ WHERE sl.Code={0} AND sldlk.DetailLevelKind={1})", subLedgerCode, detailLevelKin
 					.Cast<MSPOSL2S.DetailLedger>()
 					.ToList();
 				// No match throws NotFoundException instead of returning an empty list.
-				if (!spList.Any())
+				if (!detailLedgers.Any())
 				{
 					throw new NotFoundException($"no detailLedger found with subLedgerCode:{subLedgerCode} & DetailLevelKind:{detailLevelKind}");
 				}
 
-				return _mapper.Map<List<DetailLedgerDto>>(spList);
+				return _mapper.Map<List<DetailLedgerDto>>(detailLedgers);
 			}
 			catch (Exception e)
 			{
@@ -338,9 +339,9 @@ WHERE sl.Code={0} AND sldlk.DetailLevelKind={1})", subLedgerCode, detailLevelKin
 		[HttpPost]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetByTitle")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
-		public DetailLedgerDto GetByTitle([FromBody]Dallerel.Models.Dto.Common.GetByTitleDto dto)
+		[DynamicFilter]
+		[AccountingFilter]
+		public DetailLedgerDto GetByTitle([FromBody]GetByTitleDto dto)
 		{
 			DetailLedgerDto response;
 			try
@@ -350,10 +351,10 @@ WHERE sl.Code={0} AND sldlk.DetailLevelKind={1})", subLedgerCode, detailLevelKin
 				if (string.IsNullOrEmpty(dto.Title)) throw new NotFoundException("DetailLedger Title not found:" + dto.Title);
 				// Contains becomes a substring match, so the first row whose title includes the
 				// text is returned, whichever that is.
-				var spList = _dataContext.DetailLedger.FirstOrDefault(x => x.Title.Contains(dto.Title));
-				if (spList != null)
+				var detailLedger = _dataContext.DetailLedger.FirstOrDefault(x => x.Title.Contains(dto.Title));
+				if (detailLedger != null)
 				{
-					response = _mapper.Map<DetailLedgerDto>(spList);
+					response = _mapper.Map<DetailLedgerDto>(detailLedger);
 				}
 				else
 				{
@@ -372,20 +373,20 @@ WHERE sl.Code={0} AND sldlk.DetailLevelKind={1})", subLedgerCode, detailLevelKin
 		[HttpGet]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetListOfAllZip64/{justActive}")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public string GetListOfAllZip64(bool justActive)
 		{
 			string zipToBase64;
 			try
 			{
-				IEnumerable<MSPOSL2S.DetailLedger> spList = _dataContext.DetailLedger.Include(x => x.DetailLedgerKind);
+				IEnumerable<MSPOSL2S.DetailLedger> detailLedgers = _dataContext.DetailLedger.Include(x => x.DetailLedgerKind);
 				if (justActive)
-					spList = spList.Where(x => !x.Active.HasValue || x.Active.HasValue && x.Active.Value); // default is active
+					detailLedgers = detailLedgers.Where(x => !x.Active.HasValue || x.Active.HasValue && x.Active.Value); // default is active
 
 				// ToList runs the query once before mapping, so the serialized list is a fixed
 				// snapshot.
-				var response = _mapper.Map<List<DetailLedgerDto>>(spList.ToList());
+				var response = _mapper.Map<List<DetailLedgerDto>>(detailLedgers.ToList());
 				// The list is serialized to JSON, then compressed and returned as a base64 string;
 				// callers must reverse both steps.
 				zipToBase64 = CompressHelper.ZipToBase64(JsonConvert.SerializeObject(response));
@@ -402,18 +403,16 @@ WHERE sl.Code={0} AND sldlk.DetailLevelKind={1})", subLedgerCode, detailLevelKin
 		[HttpPost]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("GetNextDetailLedgerCodeOfDetailLedgerKind")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public long GetNextDetailLedgerCodeOfDetailLedgerKind([FromBody]GetNextDetailLedgerCodeOfDetailLedgerKindDto dto)
 		{
 			try
 			{
 				// Only computes a code; nothing is reserved, so two callers can get the same value
 				// before either inserts.
-				long nextCode = Helpers.AccountingCodeMaker.GetNextDetailLedgerCodeForDetailLedgerKind(dto.DetailLedgerKindId,
+				return Helpers.AccountingCodeMaker.GetNextDetailLedgerCodeForDetailLedgerKind(dto.DetailLedgerKindId,
 					dto.DetailLedgerLength, dto.DetailLedgerKindLength);
-
-				return nextCode;
 			}
 			catch (Exception e)
 			{
@@ -426,8 +425,8 @@ WHERE sl.Code={0} AND sldlk.DetailLevelKind={1})", subLedgerCode, detailLevelKin
 		[HttpGet]
 		[SwaggerOperation(Tags = new[] { "Accounting / DetailLedger" })]
 		[Route("MergeDetailLedgers/{main}/{dup}")]
-		[Common.EltarelAttributes.DynamicFilterAttribute]
-		[Common.EltarelAttributes.AccountingFilter]
+		[DynamicFilter]
+		[AccountingFilter]
 		public int MergeDetailLedgers(int main, int dup)
 		{
 			try
