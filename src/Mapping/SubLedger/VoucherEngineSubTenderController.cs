@@ -1,5 +1,8 @@
 using AutoMapper;
 using Dallerel.Models.Dto.Accounting.Mapping.SubLedger;
+using Dallerel.Helper.Setting;
+using Dallerel.EltarelLoggerCore;
+using Dallerel.Models.Exceptions;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
 using System;
@@ -41,7 +44,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.SubLedger
             if (query.Any())
                 return _mapper.Map<VoucherEngineSubTenderDto>(query.First());
             else
-                throw new Dallerel.Models.Exceptions.NotFoundException("VoucherEngineTenders not found for TenderId:" + tenderId);
+                throw new NotFoundException("VoucherEngineTenders not found for TenderId:" + tenderId);
         }
 
         [HttpGet]
@@ -62,15 +65,15 @@ namespace SeldaVia.Accounting.Controllers.Mapping.SubLedger
                 if (query.Any())
                     return _mapper.Map<VoucherEngineSubTenderDto>(query.First());
                 else
-                    throw new Dallerel.Models.Exceptions.NotFoundException("VoucherEngineTenders not found for TenderCode:" + tenderCode);
+                    throw new NotFoundException("VoucherEngineTenders not found for TenderCode:" + tenderCode);
             }
             catch (Exception ex)
             {
                 // Logging depends on this setting, but the exception is always rethrown
                 // afterwards, so callers see the same error either way.
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
                 {
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSubTenderController").LogException("GetByTenderCode", ex);
+                    LogHelper.Instance.GetSmartSession("VoucherEngineSubTenderController").LogException("GetByTenderCode", ex);
                 }
 
                 // A bare throw keeps the original stack trace, including for the NotFoundException

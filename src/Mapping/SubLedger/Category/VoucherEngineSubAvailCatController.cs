@@ -1,5 +1,8 @@
 using AutoMapper;
 using Dallerel.Models.Dto.Accounting.Mapping.SubLedger.Category;
+using Dallerel.Helper.Setting;
+using Dallerel.EltarelLoggerCore;
+using Dallerel.Models.Exceptions;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
 using System;
@@ -41,15 +44,15 @@ namespace SeldaVia.Accounting.Controllers.Mapping.SubLedger.Category
                 if (query.Any())
                     return _mapper.Map<VoucherEngineSubAvailCatDto>(query.First());
                 else
-                    throw new Dallerel.Models.Exceptions.NotFoundException("VoucherEngineAvailCategory not found for CategoryId:" + catid);
+                    throw new NotFoundException("VoucherEngineAvailCategory not found for CategoryId:" + catid);
             }
             catch (Exception ex)
             {
                 // The NotFoundException from the else branch is also caught here, so a missing
                 // mapping is logged when this setting is on.
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
                 {
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSubAvailCatController").LogException("GetByCategoryId", ex);
+                    LogHelper.Instance.GetSmartSession("VoucherEngineSubAvailCatController").LogException("GetByCategoryId", ex);
                 }
 
                 // Rethrows with the original stack so the not-found error still reaches the

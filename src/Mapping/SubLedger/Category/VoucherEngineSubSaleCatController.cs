@@ -1,4 +1,8 @@
 using AutoMapper;
+using Dallerel.Helper.Setting;
+using Dallerel.EltarelLoggerCore;
+using Dallerel.Models.Exceptions;
+using Dallerel.Models.Dto.Accounting.Mapping.SubLedger.Category;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
 using System;
@@ -27,7 +31,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.SubLedger.Category
         [SwaggerOperation(null, Tags = new[] { "Accounting / Mapping / SubLedger / Sale / Category" })]
         [Route("GetByCategoryId/{catid}")]
         [DynamicFilter]
-        public Dallerel.Models.Dto.Accounting.Mapping.SubLedger.Category.VoucherEngineSubSaleCatDto GetByCategoryId(int catid)
+        public VoucherEngineSubSaleCatDto GetByCategoryId(int catid)
         {
             try
             {
@@ -35,15 +39,15 @@ namespace SeldaVia.Accounting.Controllers.Mapping.SubLedger.Category
                 // mapped, and the query applies no ordering.
                 var voucherEngineSaleCategories = _dataContext.VoucherEngineSaleCategory.Where(x => x.CategoryId == catid);
                 if (!voucherEngineSaleCategories.Any())
-                    throw new Dallerel.Models.Exceptions.NotFoundException($@"VoucherEngineSaleCategory not found for CategoryId:{catid}");
-                return _mapper.Map<Dallerel.Models.Dto.Accounting.Mapping.SubLedger.Category.VoucherEngineSubSaleCatDto>(voucherEngineSaleCategories.First());
+                    throw new NotFoundException($@"VoucherEngineSaleCategory not found for CategoryId:{catid}");
+                return _mapper.Map<VoucherEngineSubSaleCatDto>(voucherEngineSaleCategories.First());
             }
             catch (Exception ex)
             {
                 // The exception is logged only when ShowClientRequestLogOnServer is set. The bare
                 // throw then rethrows it with its original stack, so the client still sees the
                 // NotFoundException.
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSubSaleCatController").LogException("GetByCategoryId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEngineSubSaleCatController").LogException("GetByCategoryId", ex);
                 throw;
             }
         }

@@ -1,5 +1,8 @@
 using AutoMapper;
 using Dallerel.Models.Dto.Accounting.Mapping.SubLedger.Department;
+using Dallerel.Helper.Setting;
+using Dallerel.EltarelLoggerCore;
+using Dallerel.Models.Exceptions;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
 using System;
@@ -41,15 +44,15 @@ namespace SeldaVia.Accounting.Controllers.Mapping.SubLedger.Department
                 if (query.Any())
                     return _mapper.Map<VoucherEngineSubDiscDepDto>(query.First());
                 else
-                    throw new Dallerel.Models.Exceptions.NotFoundException("VoucherEngineDiscountDepartment not found for DepartmentId:" + depid);
+                    throw new NotFoundException("VoucherEngineDiscountDepartment not found for DepartmentId:" + depid);
             }
             catch (Exception ex)
             {
                 // The NotFoundException from the else branch is also caught here, so a missing
                 // mapping is logged when this setting is on.
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
                 {
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSubDiscDepController").LogException("GetByDepartmentId", ex);
+                    LogHelper.Instance.GetSmartSession("VoucherEngineSubDiscDepController").LogException("GetByDepartmentId", ex);
                 }
 
                 // Rethrows with the original stack so the not-found error still reaches the
