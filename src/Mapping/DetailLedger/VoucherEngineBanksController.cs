@@ -40,16 +40,16 @@ public class VoucherEngineBanksController : ApiController, ApiBaseOperations<Vou
         {
             // The join resolves the tender code to its id, so a code with no matching tender
             // yields not-found, the same as a tender with no link.
-            var isExist =
+            var links =
                 (from engineBanks in _dataContext.VoucherEngineBanks
                     join tender in _dataContext.Tender on engineBanks.BankTenderId equals tender.Id
                     where tender.Code == tenderCode
                     select engineBanks);
             // Any() and then First() run two queries, and a link inserted between them by another
             // request is not excluded.
-            if (isExist.Any())
+            if (links.Any())
             {
-                return _mapper.Map<VoucherEngineBanksDto>(isExist.First());
+                return _mapper.Map<VoucherEngineBanksDto>(links.First());
             }
             else
             {
@@ -74,10 +74,10 @@ public class VoucherEngineBanksController : ApiController, ApiBaseOperations<Vou
     {
         try
         {
-            var isExist = _dataContext.VoucherEngineBanks.Where(x => x.BankTenderId == tenderId);
-            if (isExist.Any())
+            var links = _dataContext.VoucherEngineBanks.Where(x => x.BankTenderId == tenderId);
+            if (links.Any())
             {
-                return _mapper.Map<VoucherEngineBanksDto>(isExist.First());
+                return _mapper.Map<VoucherEngineBanksDto>(links.First());
             }
             else
             {
@@ -107,29 +107,29 @@ public class VoucherEngineBanksController : ApiController, ApiBaseOperations<Vou
                 throw new Exception("DetailLedgerId is required!");
             // A matching row means an update, and no row means an insert, so the tender id acts as
             // the key.
-            var isExist = _dataContext.VoucherEngineBanks.Where(x => x.BankTenderId == entity.BankTenderId);
+            var links = _dataContext.VoucherEngineBanks.Where(x => x.BankTenderId == entity.BankTenderId);
 
-            if (isExist.Any())
+            if (links.Any())
             {
-                var data = isExist.First();
+                var link = links.First();
                 // Only the ledger id is changed, and any other fields in the request body are
                 // ignored on update.
-                data.DetailLedgerId = entity.DetailLedgerId;
+                link.DetailLedgerId = entity.DetailLedgerId;
                 // ContinueOnConflict attempts every pending change before reporting conflicts, and
                 // any conflict still raises an exception that reaches the catch.
                 _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                return _mapper.Map<VoucherEngineBanksDto>(data);
+                return _mapper.Map<VoucherEngineBanksDto>(link);
             }
             else
             {
                 // On insert the whole DTO is mapped, so fields beyond the two ids come from the
                 // request as sent.
-                var data = _mapper.Map<VoucherEngineBanks>(entity);
-                _dataContext.VoucherEngineBanks.InsertOnSubmit(data);
+                var link = _mapper.Map<VoucherEngineBanks>(entity);
+                _dataContext.VoucherEngineBanks.InsertOnSubmit(link);
                 _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
                 // The entity is mapped back after submit, so values set by the database on insert
                 // can appear in the response.
-                return _mapper.Map<VoucherEngineBanksDto>(data);
+                return _mapper.Map<VoucherEngineBanksDto>(link);
             }
         }
         catch (Exception exception)

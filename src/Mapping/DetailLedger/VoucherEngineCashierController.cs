@@ -42,23 +42,20 @@ public class VoucherEngineCashierController
         {
             // The join resolves the employee number, so an unknown employee and an unlinked
             // employee both yield not-found.
-            var isExist =
+            var links =
                 (from engineCashier in _dataContext.VoucherEngineEmployee
                     join employee in _dataContext.Employee on engineCashier.EmployeeId equals employee.Id
                     where employee.Number == employeeNumber
                     select engineCashier);
-            if (isExist.Any())
+            if (links.Any())
             {
-                return _mapper.Map<VoucherEngineEmployeeDto>(isExist.First());
+                return _mapper.Map<VoucherEngineEmployeeDto>(links.First());
             }
             else
             {
-                var _target = "VoucherEngineCashierController";
                 // This lookup logs the miss to its own session and again through the catch below,
                 // so one miss produces two log entries.
-                var _session = LogHelper.Instance.GetSmartSession(_target);
-
-                _session.LogError("CashierDetailLedger not found for EmployeeNumber:" + employeeNumber);
+                LogHelper.Instance.GetSmartSession("VoucherEngineCashierController").LogError("CashierDetailLedger not found for EmployeeNumber:" + employeeNumber);
                 throw new NotFoundException("CashierDetailLedger not found for EmployeeNumber:" + employeeNumber);
             }
         }
@@ -79,10 +76,10 @@ public class VoucherEngineCashierController
     {
         try
         {
-            var isExist = _dataContext.VoucherEngineEmployee.Where(x => x.EmployeeId == employeeId);
-            if (isExist.Any())
+            var links = _dataContext.VoucherEngineEmployee.Where(x => x.EmployeeId == employeeId);
+            if (links.Any())
             {
-                return _mapper.Map<VoucherEngineEmployeeDto>(isExist.First());
+                return _mapper.Map<VoucherEngineEmployeeDto>(links.First());
             }
             else
             {
@@ -112,24 +109,24 @@ public class VoucherEngineCashierController
                 throw new Exception("DetailLedgerId is required!");
             // The employee id acts as the key, so a matching row is updated and no row triggers an
             // insert.
-            var isExist = _dataContext.VoucherEngineEmployee.Where(x => x.EmployeeId == entity.EmployeeId);
+            var links = _dataContext.VoucherEngineEmployee.Where(x => x.EmployeeId == entity.EmployeeId);
 
-            if (isExist.Any())
+            if (links.Any())
             {
-                var data = isExist.First();
+                var link = links.First();
                 // Only the ledger id changes on update, and other fields in the request body are
                 // dropped.
-                data.DetailLedgerId = entity.DetailLedgerId;
+                link.DetailLedgerId = entity.DetailLedgerId;
                 _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                return _mapper.Map<VoucherEngineEmployeeDto>(data);
+                return _mapper.Map<VoucherEngineEmployeeDto>(link);
             }
             else
             {
                 // On insert every DTO field is mapped into the new row.
-                var data = _mapper.Map<VoucherEngineEmployee>(entity);
-                _dataContext.VoucherEngineEmployee.InsertOnSubmit(data);
+                var link = _mapper.Map<VoucherEngineEmployee>(entity);
+                _dataContext.VoucherEngineEmployee.InsertOnSubmit(link);
                 _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                return _mapper.Map<VoucherEngineEmployeeDto>(data);
+                return _mapper.Map<VoucherEngineEmployeeDto>(link);
             }
         }
         catch (Exception exception)

@@ -50,15 +50,15 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // The join matches on the category's Code, so a code with no category row and a
                 // category with no link both end in the same NotFoundException.
-                var vc = from x in _dataContext.VoucherEngineCategory
+                var links = from x in _dataContext.VoucherEngineCategory
                          join y in _dataContext.Category
                          on x.CategoryId equals y.Id
                          where y.Code == catcode
                          select x;
                 // Any() and then First() run as two separate queries. If several links share the
                 // category, First() returns whichever row the database gives first.
-                if (vc.Any())
-                    return _mapper.Map<VoucherEngineCategoryDto>(vc.First());
+                if (links.Any())
+                    return _mapper.Map<VoucherEngineCategoryDto>(links.First());
 
                 // This is thrown inside the try, so it also passes through the logging catch
                 // before it reaches the client.
@@ -84,9 +84,9 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
         {
             try
             {
-                var vc = _dataContext.VoucherEngineCategory.Where(x => x.CategoryId == catid);
-                if (vc.Any())
-                    return _mapper.Map<VoucherEngineCategoryDto>(vc.First());
+                var links = _dataContext.VoucherEngineCategory.Where(x => x.CategoryId == catid);
+                if (links.Any())
+                    return _mapper.Map<VoucherEngineCategoryDto>(links.First());
 
                 throw new NotFoundException(
                     "CategoryDetailLedger not found for CategoryId:" + catid);
@@ -117,29 +117,29 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
 
                 // CategoryId is the lookup key, so a call for an existing category updates that
                 // row instead of adding another one.
-                var vc = _dataContext.VoucherEngineCategory.Where(x => x.CategoryId == entity.CategoryId);
-                if (vc.Any())
+                var links = _dataContext.VoucherEngineCategory.Where(x => x.CategoryId == entity.CategoryId);
+                if (links.Any())
                 {
-                    var vekh = vc.First();
+                    var link = links.First();
                     // Only DetailLedgerId is copied onto the existing row. Every other field in
                     // the request body is ignored on update.
-                    vekh.DetailLedgerId = entity.DetailLedgerId;
+                    link.DetailLedgerId = entity.DetailLedgerId;
                     // With ContinueOnConflict, LINQ to SQL tries every pending change and then
                     // throws one ChangeConflictException if any of them conflicted. That exception
                     // lands in the catch below.
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
-                    return _mapper.Map<VoucherEngineCategoryDto>(vekh);
+                    return _mapper.Map<VoucherEngineCategoryDto>(link);
                 }
 
 
                 // Insert path: the whole DTO is mapped to a new entity. The returned DTO is mapped
                 // after SubmitChanges, so it reflects the entity as it stands after the submit.
-                var vekm = _mapper.Map<VoucherEngineCategory>(entity);
-                _dataContext.VoucherEngineCategory.InsertOnSubmit(vekm);
+                var newLink = _mapper.Map<VoucherEngineCategory>(entity);
+                _dataContext.VoucherEngineCategory.InsertOnSubmit(newLink);
                 _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
-                return _mapper.Map<VoucherEngineCategoryDto>(vekm);
+                return _mapper.Map<VoucherEngineCategoryDto>(newLink);
             }
             catch (Exception ex)
             {

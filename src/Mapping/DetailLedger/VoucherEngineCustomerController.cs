@@ -50,7 +50,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // The join matches on the customer's AccountNumber, so an unknown account and an
                 // unlinked customer both end in the same NotFoundException.
-                var vc = from x in _dataContext.VoucherEngineCustomer
+                var links = from x in _dataContext.VoucherEngineCustomer
                          join y in _dataContext.Customer
                          on x.CustomerId equals y.Id
                          where y.AccountNumber == accountNumber
@@ -58,8 +58,8 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
 
                 // Any() and then First() run as two queries. If several links share the customer,
                 // the row returned depends on the order the database gives.
-                if (vc.Any())
-                    return _mapper.Map<VoucherEngineCustomerDto>(vc.First());
+                if (links.Any())
+                    return _mapper.Map<VoucherEngineCustomerDto>(links.First());
 
                 // This is raised inside the try, so it also goes through the logging catch before
                 // it is rethrown.
@@ -84,10 +84,10 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
         {
             try
             {
-                var vc = _dataContext.VoucherEngineCustomer.Where(x => x.CustomerId == customerId);
+                var links = _dataContext.VoucherEngineCustomer.Where(x => x.CustomerId == customerId);
 
-                if (vc.Any())
-                    return _mapper.Map<VoucherEngineCustomerDto>(vc.First());
+                if (links.Any())
+                    return _mapper.Map<VoucherEngineCustomerDto>(links.First());
 
                 throw new NotFoundException(
                     "CustomerDetailLedger not found for CustomerId:" + customerId);
@@ -116,29 +116,29 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
 
                 // CustomerId is the lookup key, so a second call for the same customer updates
                 // that link instead of inserting another.
-                var vc = _dataContext.VoucherEngineCustomer.Where(x => x.CustomerId == entity.CustomerId);
+                var links = _dataContext.VoucherEngineCustomer.Where(x => x.CustomerId == entity.CustomerId);
 
-                if (vc.Any())
+                if (links.Any())
                 {
-                    var vekh = vc.First();
+                    var link = links.First();
                     // On update only DetailLedgerId is taken from the request. Other DTO fields
                     // are left as they are in the stored row.
-                    vekh.DetailLedgerId = entity.DetailLedgerId;
+                    link.DetailLedgerId = entity.DetailLedgerId;
                     // ContinueOnConflict attempts all pending changes, then throws a single
                     // ChangeConflictException if any conflicted. The catch logs it and rethrows
                     // it.
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
-                    return _mapper.Map<VoucherEngineCustomerDto>(vekh);
+                    return _mapper.Map<VoucherEngineCustomerDto>(link);
                 }
 
                 // Insert path: the whole DTO becomes a new entity. The result is mapped after
                 // SubmitChanges, so it reflects the entity as it stands after the submit.
-                var vekm = _mapper.Map<VoucherEngineCustomer>(entity);
-                _dataContext.VoucherEngineCustomer.InsertOnSubmit(vekm);
+                var newLink = _mapper.Map<VoucherEngineCustomer>(entity);
+                _dataContext.VoucherEngineCustomer.InsertOnSubmit(newLink);
                 _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
-                return _mapper.Map<VoucherEngineCustomerDto>(vekm);
+                return _mapper.Map<VoucherEngineCustomerDto>(newLink);
             }
             catch (Exception ex)
             {

@@ -2,6 +2,8 @@ using AutoMapper;
 using Dallerel.Models.Dto.Accounting.Mapping.DetailLedger;
 using Dallerel.Models.Dto.Common;
 using Dallerel.Models.Exceptions;
+using Dallerel.Helper.Setting;
+using Dallerel.EltarelLoggerCore;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
 using System;
@@ -40,7 +42,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // The join filters on Department.Code, so a code that matches no department and a
                 // department with no link both end in the same not-found error.
-                var v = from x in _dataContext.VoucherEngineDepartment
+                var links = from x in _dataContext.VoucherEngineDepartment
                         join y in _dataContext.Department
                             on x.DepartmentId equals y.Id
                         where y.Code == depCode
@@ -48,8 +50,8 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
 
                 // Any() and First() each run a query; if several links exist for one department,
                 // the first row returned is used.
-                if (v.Any())
-                    return _mapper.Map<VoucherEngineDepartmentDto>(v.First());
+                if (links.Any())
+                    return _mapper.Map<VoucherEngineDepartmentDto>(links.First());
 
                 throw new NotFoundException("DepartmentDetailLedger not found for DepartmentCode:" + depCode);
             }
@@ -57,14 +59,14 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // Every failure, including the not-found case, is logged only when the server
                 // setting is on, then rethrown unchanged.
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineDepartmentController").LogException("GetByDepartmentCode", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                    LogHelper.Instance.GetSmartSession("VoucherEngineDepartmentController").LogException("GetByDepartmentCode", ex);
                 throw;
             }
         }
 
         [DynamicFilter()]
-        public List<VoucherEngineDepartmentDto> GetListOfAll(bool d)
+        public List<VoucherEngineDepartmentDto> GetListOfAll(bool justActive)
         {
             throw new NotImplementedException();
         }
@@ -99,31 +101,31 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
 
                 // Upsert keyed on DepartmentId: an existing link only has its DetailLedgerId
                 // replaced, and other fields in the request are ignored.
-                var v = _dataContext.VoucherEngineDepartment
+                var links = _dataContext.VoucherEngineDepartment
                 .Where(x => x.DepartmentId == entity.DepartmentId);
-                if (v.Any())
+                if (links.Any())
                 {
-                    var f = v.First();
-                    f.DetailLedgerId = entity.DetailLedgerId;
+                    var link = links.First();
+                    link.DetailLedgerId = entity.DetailLedgerId;
                     // ContinueOnConflict makes SubmitChanges try every pending change before
                     // reporting conflicts, rather than stopping at the first one.
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    return _mapper.Map<VoucherEngineDepartmentDto>(f);
+                    return _mapper.Map<VoucherEngineDepartmentDto>(link);
                 }
                 else
                 {
                     // A new row is mapped from the whole DTO; the returned DTO is mapped after
                     // submit so it reflects values the database set on insert.
-                    var _vedp = _mapper.Map<VoucherEngineDepartment>(entity);
-                    _dataContext.VoucherEngineDepartment.InsertOnSubmit(_vedp);
+                    var newLink = _mapper.Map<VoucherEngineDepartment>(entity);
+                    _dataContext.VoucherEngineDepartment.InsertOnSubmit(newLink);
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    return _mapper.Map<VoucherEngineDepartmentDto>(_vedp);
+                    return _mapper.Map<VoucherEngineDepartmentDto>(newLink);
                 }
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineDepartmentController").LogException("CreateOrUpdate", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                    LogHelper.Instance.GetSmartSession("VoucherEngineDepartmentController").LogException("CreateOrUpdate", ex);
                 throw;
             }
         }

@@ -3,6 +3,7 @@ using Dallerel.Models.Dto.Accounting.Mapping.DetailLedger;
 using Dallerel.Models.Dto.Common;
 using Dallerel.Models.Exceptions;
 using Dallerel.EltarelLoggerCore;
+using Dallerel.Helper.Setting;
 using MSPOSL2S;
 using Swashbuckle.Swagger.Annotations;
 using System;
@@ -41,7 +42,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // Lookup goes through Item.ItemLookupCode, so an unknown code and an item without
                 // a link both produce the same not-found error.
-                var v = from x in _dataContext.VoucherEngineItem
+                var links = from x in _dataContext.VoucherEngineItem
                         join y in _dataContext.Item
                             on x.ItemId equals y.Id
                         where y.ItemLookupCode == itemLookupCode
@@ -49,8 +50,8 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
 
                 // Any() and First() each run a query; with several links for one item, the first
                 // row returned is used.
-                if (v.Any())
-                    return _mapper.Map<VoucherEngineItemDto>(v.First());
+                if (links.Any())
+                    return _mapper.Map<VoucherEngineItemDto>(links.First());
 
                 // The miss is always logged as an error, and when the server setting is on it is
                 // logged a second time as an exception in the catch below.
@@ -61,8 +62,8 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineItemController").LogException("GetByItemCode", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                    LogHelper.Instance.GetSmartSession("VoucherEngineItemController").LogException("GetByItemCode", ex);
                 throw;
             }
         }
@@ -77,12 +78,12 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // Filters on ItemId directly without checking the Item table, so an id of an item
                 // that does not exist simply reports no link.
-                var v = _dataContext.VoucherEngineItem
+                var links = _dataContext.VoucherEngineItem
                     .Where(x => x.ItemId == itemid);
                     
 
-                if (v.Any())
-                    return _mapper.Map<VoucherEngineItemDto>(v.First());
+                if (links.Any())
+                    return _mapper.Map<VoucherEngineItemDto>(links.First());
 
                 LogHelper.Instance.GetSmartSession("VoucherEngineItemController")
                     .LogError("ItemDetailLedger not found for ItemId:" + itemid.ToString());
@@ -93,14 +94,14 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // Errors, including NotFoundException, are logged only when the server setting
                 // allows it, then rethrown with their stack intact.
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineItemController").LogException("GetByItemId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                    LogHelper.Instance.GetSmartSession("VoucherEngineItemController").LogException("GetByItemId", ex);
                 throw;
             }
         }
 
         [DynamicFilter()]
-        public List<VoucherEngineItemDto> GetListOfAll(bool d)
+        public List<VoucherEngineItemDto> GetListOfAll(bool justActive)
         {
             throw new NotImplementedException();
         }
@@ -135,31 +136,31 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
 
                 // Upsert keyed on ItemId: an existing link only gets its DetailLedgerId changed,
                 // and other request fields are ignored.
-                var v = _dataContext.VoucherEngineItem
+                var links = _dataContext.VoucherEngineItem
                 .Where(x => x.ItemId == entity.ItemId);
-                if (v.Any())
+                if (links.Any())
                 {
-                    var f = v.First();
-                    f.DetailLedgerId = entity.DetailLedgerId;
+                    var link = links.First();
+                    link.DetailLedgerId = entity.DetailLedgerId;
                     // ContinueOnConflict attempts all pending changes before reporting any
                     // concurrency conflicts.
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    return _mapper.Map<VoucherEngineItemDto>(f);
+                    return _mapper.Map<VoucherEngineItemDto>(link);
                 }
                 else
                 {
                     // The new row is mapped from the full DTO and mapped back after submit, so the
                     // response carries values the database generated.
-                    var _deti = _mapper.Map<VoucherEngineItem>(entity);
-                    _dataContext.VoucherEngineItem.InsertOnSubmit(_deti);
+                    var newLink = _mapper.Map<VoucherEngineItem>(entity);
+                    _dataContext.VoucherEngineItem.InsertOnSubmit(newLink);
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    return _mapper.Map<VoucherEngineItemDto>(_deti);
+                    return _mapper.Map<VoucherEngineItemDto>(newLink);
                 }
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer)
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineItemController").LogException("CreateOrUpdate", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer)
+                    LogHelper.Instance.GetSmartSession("VoucherEngineItemController").LogException("CreateOrUpdate", ex);
                 throw;
             }
         }

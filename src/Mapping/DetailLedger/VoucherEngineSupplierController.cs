@@ -46,16 +46,16 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
                 // The join matches on supplier code, so a link whose supplier row is missing is
                 // never found here. When several links match, First takes whichever the database
                 // returns first.
-                var singleOrDefault = from x in _dataContext.VoucherEngineSupplier
+                var links = from x in _dataContext.VoucherEngineSupplier
                             join y in _dataContext.Supplier on x.SupplierId equals y.Id
                             where y.Code == supCode
                             select x;
 
                 // Any and then First run two queries. A link removed between them makes First
                 // throw instead of returning not found.
-                if (singleOrDefault.Any())
+                if (links.Any())
                 {
-                    result = _mapper.Map<VoucherEngineSupplierDto>(singleOrDefault.First());
+                    result = _mapper.Map<VoucherEngineSupplierDto>(links.First());
                 }
                 else
                 {
@@ -87,13 +87,13 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
             {
                 // Only the supplier id is matched, with no join, so this can find a link whose
                 // supplier row is gone.
-                var singleOrDefault = from x in _dataContext.VoucherEngineSupplier
+                var links = from x in _dataContext.VoucherEngineSupplier
                             where x.SupplierId == supid
                             select x;
                 
-                if (singleOrDefault.Any())
+                if (links.Any())
                 {
-                    result = _mapper.Map<VoucherEngineSupplierDto>(singleOrDefault.First());
+                    result = _mapper.Map<VoucherEngineSupplierDto>(links.First());
                 }
                 else
                 {
@@ -130,31 +130,31 @@ namespace SeldaVia.Accounting.Controllers.Mapping.DetailLedger
                 
                 // At most one link per supplier is kept: an existing one is updated and otherwise
                 // a new one is inserted. Two concurrent calls can both see no row and both insert.
-                var single = from x in _dataContext.VoucherEngineSupplier
+                var links = from x in _dataContext.VoucherEngineSupplier
                                 where x.SupplierId == entity.SupplierId
                                 select x;
 
-                if (single.Any())
+                if (links.Any())
                 {
-                    var submit = single.First();
+                    var link = links.First();
                     // Only DetailLedgerId is copied onto an existing row. Any other fields in the
                     // request are ignored on update.
-                    submit.DetailLedgerId = entity.DetailLedgerId;
+                    link.DetailLedgerId = entity.DetailLedgerId;
                     // ContinueOnConflict tries every pending change before reporting conflicts,
                     // and SubmitChanges still throws if any conflict occurred.
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
-                    voucherEngineSupplier = _mapper.Map<VoucherEngineSupplierDto>(submit);
+                    voucherEngineSupplier = _mapper.Map<VoucherEngineSupplierDto>(link);
                 }
                 else
                 {
                     // On insert the whole DTO is mapped, so every field of the request is stored,
                     // unlike the update path.
-                    var dbEntity = _mapper.Map<VoucherEngineSupplier>(entity);
-                    _dataContext.VoucherEngineSupplier.InsertOnSubmit(dbEntity);
+                    var newLink = _mapper.Map<VoucherEngineSupplier>(entity);
+                    _dataContext.VoucherEngineSupplier.InsertOnSubmit(newLink);
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
                     // The DTO is mapped after SubmitChanges, so it includes any values the
                     // database generated on insert.
-                    voucherEngineSupplier = _mapper.Map<VoucherEngineSupplierDto>(dbEntity);
+                    voucherEngineSupplier = _mapper.Map<VoucherEngineSupplierDto>(newLink);
                     
                 }
 

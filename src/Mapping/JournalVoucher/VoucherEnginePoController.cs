@@ -3,6 +3,7 @@ using Dallerel.Helper.HelperClasses;
 using Dallerel.Helper.Setting;
 using Dallerel.Models.Dto.Accounting.Mapping.JournalVoucher;
 using Dallerel.Models.Exceptions;
+using Dallerel.EltarelLoggerCore;
 using MSPOSL2S;
 using Newtonsoft.Json;
 using Swashbuckle.Swagger.Annotations;
@@ -45,14 +46,14 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                 var sync = _dataContext.VoucherEnginePOSync.Where(x => x.VoucherId == voucherId).FirstOrDefault();
                 if (sync == null)
                 {
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogError("PoSync not found for VoucherId:" + voucherId);
-                    throw new Dallerel.Models.Exceptions.NotFoundException($@"PoSync not found for VoucherId:{voucherId}");
+                    LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogError("PoSync not found for VoucherId:" + voucherId);
+                    throw new NotFoundException($@"PoSync not found for VoucherId:{voucherId}");
                 }
                 return _mapper.Map<VoucherEnginePOSyncDto>(sync);
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("GetByVoucherId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("GetByVoucherId", ex);
                 throw;
             }
         }
@@ -70,7 +71,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                 var sync = _dataContext.VoucherEnginePOSync.Where(x => x.VoucherId == voucherId && x.FiscalYear == fiscalYear).FirstOrDefault();
                 if (sync == null)
                 {
-                    throw new Dallerel.Models.Exceptions.NotFoundException($@"PoSync not found for VoucherId:{voucherId} & FiscalYear:{fiscalYear}");
+                    throw new NotFoundException($@"PoSync not found for VoucherId:{voucherId} & FiscalYear:{fiscalYear}");
                 }
                 _dataContext.VoucherEnginePOSync.DeleteOnSubmit(sync);
                 // ContinueOnConflict tries every pending change before it reports any conflicts,
@@ -80,7 +81,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("DeleteByVoucherId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("DeleteByVoucherId", ex);
                 throw;
             }
         }
@@ -101,7 +102,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                 // The message is shown to the client as is, so its wording and placeholders must
                 // keep their order.
                 if (sync != null)
-                    throw new Dallerel.Models.Exceptions.AlreadyExistException($@"سند خرید/برگشت از خرید به شناسه {poId} و شماره ثابت {poFixNo} در سال مالی {fiscalYear} در شماره شعبه {branchId} پیش ازین ارسال شده است");
+                    throw new AlreadyExistException($@"سند خرید/برگشت از خرید به شناسه {poId} و شماره ثابت {poFixNo} در سال مالی {fiscalYear} در شماره شعبه {branchId} پیش ازین ارسال شده است");
                 
                 // VoucherId, VoucherNumber and VoucherFixNumber of -1 record that this purchase
                 // order was skipped, not turned into a voucher. UserId 0 means no user is
@@ -113,7 +114,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("IgnorePOId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("IgnorePOId", ex);
                 throw;
             }
         }
@@ -149,8 +150,8 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                     }
                     else
                     {
-                        Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogError("PoSync not found for Id:" + entity.Id);
-                        throw new Dallerel.Models.Exceptions.NotFoundException($@"PoSync not found for Id:{entity.Id}");
+                        LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogError("PoSync not found for Id:" + entity.Id);
+                        throw new NotFoundException($@"PoSync not found for Id:{entity.Id}");
                     }
                 }
                 else
@@ -164,7 +165,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("CreateOrUpdate", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("CreateOrUpdate", ex);
                 throw;
             }
         }
@@ -185,12 +186,11 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                 var syncList = _dataContext.VoucherEnginePOSync.Where(x => x.BranchNumber == branchId).Select(x => x.POId).ToList();
                 // This keeps the ids not yet synced, in their input order, and keeps duplicates.
                 // Example: input [5,7,9,5] with 7 synced gives [5,9,5].
-                var syncNewPoIds = ids.Where(row => !syncList.Contains(row)).ToList();
-                return syncNewPoIds;
+                return ids.Where(row => !syncList.Contains(row)).ToList();
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("GetSyncPOList", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEnginePoController").LogException("GetSyncPOList", ex);
                 throw;
             }
         }

@@ -3,10 +3,12 @@ using Dallerel.Helper.HelperClasses;
 using Dallerel.Helper.Setting;
 using Dallerel.Models.Dto.Accounting.Mapping.JournalVoucher;
 using Dallerel.Models.Exceptions;
+using Dallerel.EltarelLoggerCore;
 using MSPOSL2S;
 using Newtonsoft.Json;
 using Swashbuckle.Swagger.Annotations;
 using System;
+using System.Collections.Generic;
 using System.Data.Linq;
 using System.Linq;
 using System.Text;
@@ -44,14 +46,14 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                 var sync = _dataContext.VoucherEngineVoucherSync.Where(x => x.VoucherId == voucherId).FirstOrDefault();
                 if (sync == null)
                 {
-                    Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogError("SaleSync not found for VoucherId:" + voucherId);
-                    throw new Dallerel.Models.Exceptions.NotFoundException($@"SaleSync not found for VoucherId:{voucherId}");
+                    LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogError("SaleSync not found for VoucherId:" + voucherId);
+                    throw new NotFoundException($@"SaleSync not found for VoucherId:{voucherId}");
                 }
                 return _mapper.Map<VoucherEngineVoucherSyncDto>(sync);
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("GetByVoucherId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("GetByVoucherId", ex);
                 throw;
             }
         }
@@ -68,7 +70,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                 var sync = _dataContext.VoucherEngineVoucherSync.Where(x => x.VoucherId == voucherId && x.FiscalYear == fiscalYear).FirstOrDefault();
                 if (sync == null)
                 {
-                    throw new Dallerel.Models.Exceptions.NotFoundException($@"SaleSync not found for VoucherId:{voucherId} & FiscalYear:{fiscalYear}");
+                    throw new NotFoundException($@"SaleSync not found for VoucherId:{voucherId} & FiscalYear:{fiscalYear}");
                 }
                 _dataContext.VoucherEngineVoucherSync.DeleteOnSubmit(sync);
                 // ContinueOnConflict tries every pending change before it reports any conflicts.
@@ -77,7 +79,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("DeleteByVoucherId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("DeleteByVoucherId", ex);
                 throw;
             }
         }
@@ -96,7 +98,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                                    .FirstOrDefault();
 
                 if (sync != null)
-                    throw new Dallerel.Models.Exceptions.AlreadyExistException($@"سند فروش و برگشت از فروش به بچ{batchId} در سال مالی {fiscalYear} در شماره شعبه {branchId} پیش ازین ارسال شده است");
+                    throw new AlreadyExistException($@"سند فروش و برگشت از فروش به بچ{batchId} در سال مالی {fiscalYear} در شماره شعبه {branchId} پیش ازین ارسال شده است");
 
 
                 // Voucher fields set to -1 record the batch as skipped without a real voucher.
@@ -108,7 +110,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("IgnoreBatchId", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("IgnoreBatchId", ex);
                 throw;
             }
         }
@@ -145,7 +147,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                         // Unlike the purchase-order controller, no error is logged before
                         // throwing. It is logged only through the catch block when logging is
                         // enabled.
-                        throw new Dallerel.Models.Exceptions.NotFoundException($@"SaleSync not found for Id:{entity.Id}");
+                        throw new NotFoundException($@"SaleSync not found for Id:{entity.Id}");
                     }
                 }
                 else
@@ -159,7 +161,7 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
             }
             catch (Exception ex)
             {
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("CreateOrUpdate", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("CreateOrUpdate", ex);
                 throw;
             }
         }
@@ -168,13 +170,13 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
         [SwaggerOperation(null, Tags = new[] { "Accounting / Mapping / JournalVoucher / SaleReturn" })]
         [Route("GetSyncBatchList/{branchId}")]
         [DynamicFilter]
-        public System.Collections.Generic.List<int> GetSyncBatchList(int branchId, [FromBody] byte[] body)
+        public List<int> GetSyncBatchList(int branchId, [FromBody] byte[] body)
         {
             try
             {
                 // The body is compressed JSON holding a list of batch ids.
                 var request = Encoding.UTF8.GetString(CompressionManager.Decompress(body));
-                var ids = JsonConvert.DeserializeObject<System.Collections.Generic.List<int>>(request);
+                var ids = JsonConvert.DeserializeObject<List<int>>(request);
                 // With no branch registrations, batches are filtered per branch. Once any
                 // registration row exists, branchId is ignored and batches synced by any branch
                 // count.
@@ -183,22 +185,20 @@ namespace SeldaVia.Accounting.Controllers.Mapping.JournalVoucher
                     var syncList = _dataContext.VoucherEngineVoucherSync.Where(x => x.BranchNumber == branchId).Select(x => x.BatchId).ToList();
                     // This keeps the unsynced ids in input order, duplicates included. Example:
                     // [3,4,6] with 4 synced gives [3,6].
-                    var syncNewBatchIds = ids.Where(row => !syncList.Contains(row)).ToList();
-                    return syncNewBatchIds;
+                    return ids.Where(row => !syncList.Contains(row)).ToList();
                 }
                 else
                 {
                     // This loads the BatchId of every sync row in every branch and year. The work
                     // grows with the table size times the number of input ids.
                     var syncList = _dataContext.VoucherEngineVoucherSync.Select(x => x.BatchId).ToList();
-                    var syncNewBatchIds = ids.Where(row => !syncList.Contains(row)).ToList();
-                    return syncNewBatchIds;
+                    return ids.Where(row => !syncList.Contains(row)).ToList();
                 }
             }
             catch (Exception ex)
             {
                 // This logs only when the setting is on, then rethrows unchanged.
-                if (Dallerel.Helper.Setting.SettingHelper.SettingModel.ShowClientRequestLogOnServer) Dallerel.EltarelLoggerCore.LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("GetSyncBatchList", ex);
+                if (SettingHelper.SettingModel.ShowClientRequestLogOnServer) LogHelper.Instance.GetSmartSession("VoucherEngineSaleReturnController").LogException("GetSyncBatchList", ex);
                 throw;
             }
         }
