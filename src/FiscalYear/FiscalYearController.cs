@@ -56,17 +56,17 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
                     res = persianDate.ToGregorianDateTime();
                     return res;
                 }
-                var r = _dataContext.FiscalYear.Where(x => x.Year == input.FiscalYear.Value);
-                var ss = r.FirstOrDefault();
-                if (ss != null)
+                var years = _dataContext.FiscalYear.Where(x => x.Year == input.FiscalYear.Value);
+                var fiscalYear = years.FirstOrDefault();
+                if (fiscalYear != null)
                 {
-                    res = ss.StartYear;
+                    res = fiscalYear.StartYear;
                     return res;
                 }
                 // A requested year with no stored row still gets an answer: the 1 Farvardin of
                 // that Persian year, converted to Gregorian, instead of an error.
-                var p = new PersianDate(input.FiscalYear.Value,1,1);
-                res = p.ToGregorianDateTime();
+                var firstDay = new PersianDate(input.FiscalYear.Value,1,1);
+                res = firstDay.ToGregorianDateTime();
             }
             catch (Exception ex)
             {
@@ -111,19 +111,19 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
                     res = persianDate.ToGregorianDateTime();
                     return res;
                 }
-                var r = _dataContext.FiscalYear.Where(x => x.Year == input.FiscalYear.Value);
-                var ss = r.FirstOrDefault();
-                if (ss != null) return ss.EndYear;
+                var years = _dataContext.FiscalYear.Where(x => x.Year == input.FiscalYear.Value);
+                var fiscalYear = years.FirstOrDefault();
+                if (fiscalYear != null) return fiscalYear.EndYear;
 
-                var res2 = new PersianDate(input.FiscalYear.Value, 12, 29);
-                var calendar2 = new System.Globalization.PersianCalendar();
+                var lastDay = new PersianDate(input.FiscalYear.Value, 12, 29);
+                var persianCalendar = new System.Globalization.PersianCalendar();
                 // Same leap-year rule as the default, but applied to the requested year when no
                 // row exists for it.
-                if (calendar2.IsLeapYear(input.FiscalYear.Value))
+                if (persianCalendar.IsLeapYear(input.FiscalYear.Value))
                 {
-                    res2 = new PersianDate(input.FiscalYear.Value, 12, 30);
+                    lastDay = new PersianDate(input.FiscalYear.Value, 12, 30);
                 }
-                res = res2.ToGregorianDateTime();
+                res = lastDay.ToGregorianDateTime();
             }
             catch (Exception ex)
             {
@@ -214,9 +214,9 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
             try
             {
                 // If more than one row has the same Year, only the first row found is returned.
-                var res= _dataContext.FiscalYear.FirstOrDefault(x => x.Year == year);
-                if(res==null) throw new NotFoundException($"fiscal year not found!:{year}");
-                return _mapper.Map<FiscalYearDto>(res);
+                var fiscalYear= _dataContext.FiscalYear.FirstOrDefault(x => x.Year == year);
+                if(fiscalYear==null) throw new NotFoundException($"fiscal year not found!:{year}");
+                return _mapper.Map<FiscalYearDto>(fiscalYear);
             }
             catch (Exception ex)
             {
@@ -252,8 +252,7 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
                     // The response is mapped from the saved row, so fields left null in the
                     // request come back with their stored values.
-                    var r = _mapper.Map<FiscalYearDto>(item);
-                    return r;
+                    return _mapper.Map<FiscalYearDto>(item);
                 }
 
                 var fiscalYear = _mapper.Map<MSPOSL2S.FiscalYear>(entity);
@@ -262,8 +261,7 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
 
                 // This is mapped after SubmitChanges so that any database-generated values on the
                 // new row are included in the result.
-                var f = _mapper.Map<FiscalYearDto>(fiscalYear);
-                return f;
+                return _mapper.Map<FiscalYearDto>(fiscalYear);
             }
             catch (Exception ex)
             {
@@ -288,10 +286,10 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
             {
                 // Every row with this Year is deleted, not just one. Any() and DeleteAllOnSubmit
                 // each run the query against the database.
-                var res = _dataContext.FiscalYear.Where(x => x.Year == year);
-                if (res.Any())
+                var fiscalYears = _dataContext.FiscalYear.Where(x => x.Year == year);
+                if (fiscalYears.Any())
                 {
-                    _dataContext.FiscalYear.DeleteAllOnSubmit(res);
+                    _dataContext.FiscalYear.DeleteAllOnSubmit(fiscalYears);
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
                 }
                 else
@@ -328,10 +326,10 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
                     // Filter must be JSON for a short, such as "1402"; anything else makes
                     // DeserializeObject throw. A value of zero or below leaves the list
                     // unfiltered.
-                    var f = JsonConvert.DeserializeObject<short>(input.Filter);
-                    if (f > 0)
+                    var year = JsonConvert.DeserializeObject<short>(input.Filter);
+                    if (year > 0)
                     {
-                        fiscalYearList = fiscalYearList.Where(x => x.Year == f);
+                        fiscalYearList = fiscalYearList.Where(x => x.Year == year);
                     }
                 }
 
@@ -347,13 +345,12 @@ namespace SeldaVia.Accounting.Controllers.FiscalYear
                 fiscalYearList = PageOrderHelper.ApplyPaginationAndSorting(fiscalYearList, input);
                 var list = fiscalYearList.ToList();
 
-                var a = new PagedAndFilteredOutputDto<FiscalYearDto>
+                return new PagedAndFilteredOutputDto<FiscalYearDto>
                 {
                     Result = _mapper.Map<List<FiscalYearDto>>(list),
                     TotalCount = totalCount,
                     TotalPages = totalPages
                 };
-                return a;
             }
             catch (Exception ex)
             {
