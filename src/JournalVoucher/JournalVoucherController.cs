@@ -66,39 +66,39 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
                     {
                         try
                         {
-                            var qu = _dataContext.JournalVoucherHeader
+                            var query = _dataContext.JournalVoucherHeader
                                 .Where(x => x.Id == input.Id);
-                            var dt = qu.FirstOrDefault();
+                            var header = query.FirstOrDefault();
 
-                            if (dt == null)
+                            if (header == null)
                                 throw new Exception("سند به شيوه ديگري از بانك اطلاعاتي حذف شده است");
 
                             DateTime? oldDate = null;
                             var oldBranchId = 0;
                             // IF you change the voucher date or branch, you should maintain the daily number of both old and new bundle
-                            if (dt.VoucherDate != input.VoucherDate || dt.BranchID != input.BranchID)
+                            if (header.VoucherDate != input.VoucherDate || header.BranchID != input.BranchID)
                             {
-                                oldDate = dt.VoucherDate;
-                                oldBranchId = dt.BranchID;
+                                oldDate = header.VoucherDate;
+                                oldBranchId = header.BranchID;
 
-                                dt.DailyNo = _dataContext.UfnJournalVoucherHeaderGetMaxDailyNo(input.VoucherDate,
+                                header.DailyNo = _dataContext.UfnJournalVoucherHeaderGetMaxDailyNo(input.VoucherDate,
                                     input.BranchID);
                             }
 
-                            dt.BranchID = input.BranchID;
-                            dt.StateKind = input.StateKind;
-                            dt.VoucherDate = input.VoucherDate ?? DateTime.Now;
-                            dt.SystemKind = input.SystemKind;
-                            dt.JournalVoucherKindID = input.JournalVoucherKindID;
-                            dt.FiscalYear = input.FiscalYear;
-                            dt.FiscalMonth = input.FiscalMonth;
-                            dt.WriterID = input.WriterID;
-                            dt.EditorID = input.EditorID ?? 0;
-                            dt.VoucherNo = input.VoucherNo;
-                            dt.FixNo = input.FixNo;
-                            dt.Comment = input.Comment;
-                            dt.SlaveNo = input.SlaveNo;
-                            dt.TotalPrice = input.TotalPrice;
+                            header.BranchID = input.BranchID;
+                            header.StateKind = input.StateKind;
+                            header.VoucherDate = input.VoucherDate ?? DateTime.Now;
+                            header.SystemKind = input.SystemKind;
+                            header.JournalVoucherKindID = input.JournalVoucherKindID;
+                            header.FiscalYear = input.FiscalYear;
+                            header.FiscalMonth = input.FiscalMonth;
+                            header.WriterID = input.WriterID;
+                            header.EditorID = input.EditorID ?? 0;
+                            header.VoucherNo = input.VoucherNo;
+                            header.FixNo = input.FixNo;
+                            header.Comment = input.Comment;
+                            header.SlaveNo = input.SlaveNo;
+                            header.TotalPrice = input.TotalPrice;
 
                             _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
@@ -316,39 +316,39 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
                     {
                         try
                         {
-                            var qu = _dataContext.JournalVoucherHeader
+                            var query = _dataContext.JournalVoucherHeader
                                 .Where(x => x.Id == input.Id);
-                            var dt = qu.FirstOrDefault();
+                            var header = query.FirstOrDefault();
 
-                            if (dt == null)
+                            if (header == null)
                                 throw new Exception("سند به شيوه ديگري از بانك اطلاعاتي حذف شده است");
 
                             DateTime? oldDate = null;
                             var oldBranchId = 0;
                             // IF you change the voucher date or branch, you should maintain the daily number of both old and new bundle
-                            if (dt.VoucherDate != input.VoucherDate || dt.BranchID != input.BranchID)
+                            if (header.VoucherDate != input.VoucherDate || header.BranchID != input.BranchID)
                             {
-                                oldDate = dt.VoucherDate;
-                                oldBranchId = dt.BranchID;
+                                oldDate = header.VoucherDate;
+                                oldBranchId = header.BranchID;
 
-                                dt.DailyNo = _dataContext.UfnJournalVoucherHeaderGetMaxDailyNo(input.VoucherDate,
+                                header.DailyNo = _dataContext.UfnJournalVoucherHeaderGetMaxDailyNo(input.VoucherDate,
                                     input.BranchID);
                             }
 
-                            dt.BranchID = input.BranchID;
-                            dt.StateKind = input.StateKind;
-                            dt.VoucherDate = input.VoucherDate ?? DateTime.Now;
-                            dt.SystemKind = input.SystemKind;
-                            dt.JournalVoucherKindID = input.JournalVoucherKindID;
-                            dt.FiscalYear = input.FiscalYear;
-                            dt.FiscalMonth = input.FiscalMonth;
-                            dt.WriterID = input.WriterID;
-                            dt.EditorID = input.EditorID ?? 0;
-                            dt.VoucherNo = input.VoucherNo;
-                            dt.FixNo = input.FixNo;
-                            dt.Comment = input.Comment;
-                            dt.SlaveNo = input.SlaveNo;
-                            dt.TotalPrice = input.TotalPrice;
+                            header.BranchID = input.BranchID;
+                            header.StateKind = input.StateKind;
+                            header.VoucherDate = input.VoucherDate ?? DateTime.Now;
+                            header.SystemKind = input.SystemKind;
+                            header.JournalVoucherKindID = input.JournalVoucherKindID;
+                            header.FiscalYear = input.FiscalYear;
+                            header.FiscalMonth = input.FiscalMonth;
+                            header.WriterID = input.WriterID;
+                            header.EditorID = input.EditorID ?? 0;
+                            header.VoucherNo = input.VoucherNo;
+                            header.FixNo = input.FixNo;
+                            header.Comment = input.Comment;
+                            header.SlaveNo = input.SlaveNo;
+                            header.TotalPrice = input.TotalPrice;
 
                             _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
@@ -689,9 +689,8 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
                 var journalVoucherDetails =
                     _dataContext.JournalVoucherDetail.Where(d => d.JournalVoucherHeaderID == entity.Id).ToList();
 
-                var entityParent = entity;
-                if (entityParent.JournalVoucherDetailList == null)
-                    entityParent.JournalVoucherDetailList = new EntitySet<JournalVoucherDetail>();
+                if (entity.JournalVoucherDetailList == null)
+                    entity.JournalVoucherDetailList = new EntitySet<JournalVoucherDetail>();
                 foreach (var detail in journalVoucherDetails)
                 {
                     entity.JournalVoucherDetailList.Add(detail);
