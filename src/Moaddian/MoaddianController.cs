@@ -65,27 +65,27 @@ public class MoaddianController : ApiController
     {
         try
         {
-            var generatorTmp = new RsaKeyPairGenerator();
-            generatorTmp.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
 
-            var keysTmp = generatorTmp.GenerateKeyPair();
+            var keys = generator.GenerateKeyPair();
 
-            var privateKeyTmp = (RsaPrivateCrtKeyParameters)keysTmp.Private;
-            var publicKeyTmp = (RsaKeyParameters)keysTmp.Public;
+            var privateKey = (RsaPrivateCrtKeyParameters)keys.Private;
+            var publicKey = (RsaKeyParameters)keys.Public;
 
             string privateKeyPem;
 
-            using (var tmpStream = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                var writerTmp = new PemWriter(tmpStream);
-                writerTmp.WriteObject(new Pkcs8Generator(privateKeyTmp).Generate());
-                writerTmp.Writer.Flush();
-                privateKeyPem = tmpStream.ToString();
+                var pemWriter = new PemWriter(stringWriter);
+                pemWriter.WriteObject(new Pkcs8Generator(privateKey).Generate());
+                pemWriter.Writer.Flush();
+                privateKeyPem = stringWriter.ToString();
             }
 
-            var setra = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(publicKeyTmp).GetEncoded());
+            var publicKeyBase64 = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(publicKey).GetEncoded());
 
-            var publicKeyPem = "-----BEGIN PUBLIC KEY-----\n" + setra + "\n-----END PUBLIC KEY-----";
+            var publicKeyPem = "-----BEGIN PUBLIC KEY-----\n" + publicKeyBase64 + "\n-----END PUBLIC KEY-----";
 
             return new GenerateCsrKeysDto
             {
@@ -219,12 +219,12 @@ public class MoaddianController : ApiController
                 properties: new NormalProperties(ClientType.Hardware),
                 url: $"https://tp.tax.gov.ir/req/api/");
 
-            var serverInformation = TaxApiService.Instance.TaxApis.GetServerInformation();
+            TaxApiService.Instance.TaxApis.GetServerInformation();
 
             if (!RequestTheToken())
                 return false;
 
-            var fiscal = TaxApiService.Instance.TaxApis.GetFiscalInformation(memoryId);
+            TaxApiService.Instance.TaxApis.GetFiscalInformation(memoryId);
 
             return true;
         }
@@ -255,15 +255,15 @@ public class MoaddianController : ApiController
                     IsActive = false
                 };
 
-            var splutchList = ec.ToString().Split(',', '{', '}');
+            var fields = ec.ToString().Split(',', '{', '}');
 
 
-            var name = splutchList[1].Split(new[] { '=' })[1].Trim();
-            var status = splutchList[2].Split(new[] { '=' })[1].Trim();
-            var postalCodeTaxpayer = splutchList[3].Split(new[] { '=' })[1].Trim();
-            var postalCode = splutchList[4].Split(new[] { '=' })[1].Trim();
-            var nationalId = splutchList[5].Split(new[] { '=' })[1].Trim();
-            var addressTaxpayer = splutchList[6].Split(new[] { '=' })[1].Trim();
+            var name = fields[1].Split(new[] { '=' })[1].Trim();
+            var status = fields[2].Split(new[] { '=' })[1].Trim();
+            var postalCodeTaxpayer = fields[3].Split(new[] { '=' })[1].Trim();
+            var postalCode = fields[4].Split(new[] { '=' })[1].Trim();
+            var nationalId = fields[5].Split(new[] { '=' })[1].Trim();
+            var addressTaxpayer = fields[6].Split(new[] { '=' })[1].Trim();
 
 
             if (status == "ENABLED" || status == "ACTIVE")
