@@ -16,9 +16,7 @@ using Swashbuckle.Swagger.Annotations;
 using SeldaVia.Common.EltarelAttributes;
 using MSPOSL2S;
 using Dallerel.Models.Dto.Accounting.Financial.ProPaidOut;
-using IMsPosDataClassesDataContext = MSPOSL2S.IMsPosDataClassesDataContext;
 using Dallerel.Helper;
-using TotpCreator = Dallerel.Helper.TotpCreator;
 
 namespace SeldaVia.Accounting.Controllers.Financial
 {
@@ -163,7 +161,7 @@ namespace SeldaVia.Accounting.Controllers.Financial
                 // they are emptied.
                 _dataContext.ExecuteCommand("-- Update [dbo].[ItemReceipt] table\r\nUPDATE [dbo].[ItemReceipt]\r\nSET [SyncGUID] = NEWID()\r\nWHERE [SyncGUID] IS NULL;\r\n\r\n-- Update [dbo].[ItemReceiptEntry] table\r\nUPDATE [dbo].[ItemReceiptEntry]\r\nSET [SyncGUID] = NEWID()\r\nWHERE [SyncGUID] IS NULL;\r\n");
 
-                using TransactionScope tsTransactionScope = new TransactionScope(TransactionScopeOption.Required, TimeSpan.FromMinutes(10));
+                using TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Required, TimeSpan.FromMinutes(10));
 
                 {
                     // Ten minutes, as for the scope, because the whole clearing script goes to
@@ -193,7 +191,7 @@ namespace SeldaVia.Accounting.Controllers.Financial
                     // Nothing inside the scope commits unless this line is reached; any exception
                     // above rolls back the customer, register, serial and inventory log changes
                     // along with the script.
-                    tsTransactionScope.Complete();
+                    transactionScope.Complete();
                 }
                 return true;
             }
