@@ -166,8 +166,7 @@ namespace SeldaVia.Accounting.Controllers.SubLedger
                     throw new NotFoundException("SubLedger Code not found:" + code);
                 }
 
-                var subLedgerDto = _mapper.Map<SubLedgerDto>(subLedger);
-                return subLedgerDto;
+                return _mapper.Map<SubLedgerDto>(subLedger);
             }
             catch (Exception ex)
             {
@@ -272,8 +271,7 @@ namespace SeldaVia.Accounting.Controllers.SubLedger
                     throw new NotFoundException("SubLedger not found with GeneralLedger Code:" + generalLedgerCode);
                 }
 
-                var subLedgerDto = _mapper.Map<List<SubLedgerDto>>(result);
-                return subLedgerDto;
+                return _mapper.Map<List<SubLedgerDto>>(result);
             }
             catch (Exception ex)
             {
@@ -303,8 +301,7 @@ namespace SeldaVia.Accounting.Controllers.SubLedger
                     throw new NotFoundException("SubLedger not found with GroupLedger Code:" + groupLedgerCode);
                 }
 
-                var subLedgerDto = _mapper.Map<List<SubLedgerDto>>(result);
-                return subLedgerDto;
+                return _mapper.Map<List<SubLedgerDto>>(result);
             }
             catch (Exception ex)
             {
@@ -332,14 +329,13 @@ namespace SeldaVia.Accounting.Controllers.SubLedger
         {
             try
             {
-                var subLedger = _dataContext.SubLedger.Include(x => x.GeneralLedger);
+                var subLedgers = _dataContext.SubLedger.Include(x => x.GeneralLedger);
 
                 // When justActive is false, inactive rows are included. Unlike the lookups, an
                 // empty table returns an empty list and does not throw.
                 if (justActive)
-                    subLedger = subLedger.Where(x => x.Active);
-                var subLedgerDto = _mapper.Map<List<SubLedgerDto>>(subLedger);
-                return subLedgerDto;
+                    subLedgers = subLedgers.Where(x => x.Active);
+                return _mapper.Map<List<SubLedgerDto>>(subLedgers);
             }
             catch (Exception ex)
             {
@@ -360,9 +356,8 @@ namespace SeldaVia.Accounting.Controllers.SubLedger
             try
             {
                 // This returns every SubLedgerFull row with no filter or paging.
-                var subLedger = _dataContext.SubLedgerFull;
-                var subLedgerDto = _mapper.Map<List<SubLedgerFullDto>>(subLedger);
-                return subLedgerDto;
+                var subLedgers = _dataContext.SubLedgerFull;
+                return _mapper.Map<List<SubLedgerFullDto>>(subLedgers);
             }
             catch (Exception ex)
             {
@@ -441,13 +436,12 @@ namespace SeldaVia.Accounting.Controllers.SubLedger
                 var resultValue = result
                     .Include(x => x.GeneralLedger)
                     .ToList();
-                var resultDto = new PagedAndFilteredOutputDto<SubLedgerDto>
+                return new PagedAndFilteredOutputDto<SubLedgerDto>
                 {
                     Result = _mapper.Map<List<SubLedgerDto>>(resultValue),
                     TotalCount = totalItems,
                     TotalPages = totalPages
                 };
-                return resultDto;
             }
             catch (Exception ex)
             {
@@ -514,13 +508,12 @@ namespace SeldaVia.Accounting.Controllers.SubLedger
                 result = result.ApplyPaginationAndSorting(dto);
                 var resultValue = result
                     .ToList();
-                var resultDto = new PagedAndFilteredOutputDto<SubLedgerFullDto>
+                return new PagedAndFilteredOutputDto<SubLedgerFullDto>
                 {
                     Result = _mapper.Map<List<SubLedgerFullDto>>(resultValue),
                     TotalCount = totalItems,
                     TotalPages = totalPages
                 };
-                return resultDto;
             }
             catch (Exception ex)
             {

@@ -49,8 +49,7 @@ namespace SeldaVia.Accounting.Controllers.SubLedgerDetailLedgerKind
                 var q = _dataContext.SubLedgerDetailLedgerKind.Where(x => x.SubLedgerID == subLedgerId );
                 // Mapping enumerates the query, so the database is read here, inside the try; a
                 // sub-ledger with no entries yields an empty list.
-                var subLedgerDetailLedgerDto = _mapper.Map<List<SubLedgerDetailLedgerKindDto>>(q);
-                return subLedgerDetailLedgerDto;
+                return _mapper.Map<List<SubLedgerDetailLedgerKindDto>>(q);
             }
             catch (Exception ex)
             {
