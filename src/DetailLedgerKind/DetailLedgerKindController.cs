@@ -46,9 +46,9 @@ namespace SeldaVia.Accounting.Controllers.DetailLedgerKind
                 // insert a new one.
                 if (entity.Id > 0)
                 {
-                    var dl = _dataContext.DetailLedgerKind.FirstOrDefault(x => x.Id == entity.Id);
+                    var kind = _dataContext.DetailLedgerKind.FirstOrDefault(x => x.Id == entity.Id);
 
-                    if (dl == null)
+                    if (kind == null)
                     {
                         throw new NotFoundException("DetailLedgerKind Id not found:" + entity.Id);
                     }
@@ -56,17 +56,17 @@ namespace SeldaVia.Accounting.Controllers.DetailLedgerKind
                     // Only supplied fields are changed: a null title or a Code of zero or less
                     // keeps the stored value, so a field cannot be cleared this way.
                     if (entity.Title != null)
-                        dl.Title = entity.Title;
+                        kind.Title = entity.Title;
                     if (entity.LatinTitle != null)
-                        dl.LatinTitle = entity.LatinTitle;
+                        kind.LatinTitle = entity.LatinTitle;
                     if (entity.Code > 0)
-                        dl.Code = entity.Code;
+                        kind.Code = entity.Code;
 
                     // ContinueOnConflict attempts every pending change and reports all conflicts
                     // together instead of stopping at the first.
                     _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
 
-                    return _mapper.Map<DetailLedgerKindDto>(dl);
+                    return _mapper.Map<DetailLedgerKindDto>(kind);
                 }
 
                 // Any Id on the incoming DTO is carried into the mapped entity here, so new rows
@@ -95,14 +95,14 @@ namespace SeldaVia.Accounting.Controllers.DetailLedgerKind
             try
             {
                 // An unknown id raises NotFoundException rather than returning an empty success.
-                var dl = _dataContext.DetailLedgerKind.FirstOrDefault(x => x.Id == id);
+                var kind = _dataContext.DetailLedgerKind.FirstOrDefault(x => x.Id == id);
 
-                if (dl == null)
+                if (kind == null)
                 {
                     throw new NotFoundException("DetailLedgerKind Id not found:" + id);
                 }
 
-                _dataContext.DetailLedgerKind.DeleteOnSubmit(dl);
+                _dataContext.DetailLedgerKind.DeleteOnSubmit(kind);
                 _dataContext.SubmitChanges(ConflictMode.ContinueOnConflict);
                 return Ok();
             }
@@ -146,8 +146,8 @@ namespace SeldaVia.Accounting.Controllers.DetailLedgerKind
             try
             {
                 // justActive is not used: every row of the table is returned whatever its value.
-                var detailLedgerKind = _dataContext.DetailLedgerKind;
-                return _mapper.Map<List<DetailLedgerKindDto>>(detailLedgerKind);
+                var detailLedgerKinds = _dataContext.DetailLedgerKind;
+                return _mapper.Map<List<DetailLedgerKindDto>>(detailLedgerKinds);
             }
             catch (Exception ex)
             {

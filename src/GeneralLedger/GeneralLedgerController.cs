@@ -162,15 +162,15 @@ namespace SeldaVia.Accounting.Controllers.GeneralLedger
             {
                 // This query is deferred: Any() and ToList() below each go to the database, which
                 // makes two round trips.
-                var dbRow = _dataContext.GeneralLedger.Where(x => x.GroupLedgerID == groupLedgerId) ;
+                var dbRows = _dataContext.GeneralLedger.Where(x => x.GroupLedgerID == groupLedgerId) ;
                 // A group with no accounts is reported as not found rather than returned as an
                 // empty list.
-                if (!dbRow.Any())
+                if (!dbRows.Any())
                 {
                     throw new NotFoundException("GeneralLedgers By GroupLedgerId:" + groupLedgerId + " not found!");
                 }
 
-                return _mapper.Map<List<GeneralLedgerDto>>(dbRow.ToList());
+                return _mapper.Map<List<GeneralLedgerDto>>(dbRows.ToList());
             }
             catch (Exception ex)
             {
@@ -192,15 +192,15 @@ namespace SeldaVia.Accounting.Controllers.GeneralLedger
                 // The filter goes through the GroupLedger association, which LINQ to SQL turns
                 // into a join on the group's Code. Accounts whose group has that code are
                 // returned, whichever group row it is.
-                var dbRow = _dataContext.GeneralLedger.Where(x => x.GroupLedger.Code == groupLedgerCode) ;
+                var dbRows = _dataContext.GeneralLedger.Where(x => x.GroupLedger.Code == groupLedgerCode) ;
                 // No matching accounts, including an unknown group code, gives NotFoundException
                 // rather than an empty list.
-                if (!dbRow.Any())
+                if (!dbRows.Any())
                 {
                     throw new NotFoundException("GeneralLedgers By groupLedgerCode:" + groupLedgerCode + " not found!");
                 }
 
-                return _mapper.Map<List<GeneralLedgerDto>>(dbRow.ToList());
+                return _mapper.Map<List<GeneralLedgerDto>>(dbRows.ToList());
             }
             catch (Exception ex)
             {
