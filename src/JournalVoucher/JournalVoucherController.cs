@@ -733,16 +733,14 @@ namespace SeldaVia.Accounting.Controllers.JournalVoucher
 
                 q = q.ApplyPaginationAndSorting(input);
                 q.Include(x => x.JournalVoucherDetailList);
-                var query = q.ToList();
+                var headers = q.ToList();
 
-                var dto = new PagedAndFilteredOutputDto<JournalVoucherDto>
+                return new PagedAndFilteredOutputDto<JournalVoucherDto>
                 {
-                    Result = _mapper.Map<List<JournalVoucherDto>>(query),
+                    Result = _mapper.Map<List<JournalVoucherDto>>(headers),
                     TotalCount = count,
                     TotalPages = pageCount
                 };
-
-                return dto;
             }
             catch (Exception ex)
             {
