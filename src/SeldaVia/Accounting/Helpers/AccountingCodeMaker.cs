@@ -11,12 +11,12 @@ namespace SeldaVia.Accounting.Helpers
         {
             using (var dc = new MsPosDataClassesDataContext(CommonHelper.GetConnectionString()))
             {
-                var detailLedgerKind =
+                var detailLedgerKinds =
                     dc.DetailLedgerKind.Where(x => x.Id == detailLedgerKindId);
 
                 // First throws InvalidOperationException when no kind has this Id, so an unknown
                 // kind fails here before any code is built.
-                var detailLedgerKindCode = detailLedgerKind.First();
+                var detailLedgerKind = detailLedgerKinds.First();
 
                 var dl =
                     dc.DetailLedger.Where(x => x.DetailLedgerKindID == detailLedgerKindId ).OrderByDescending(x => x.Code).Select(x => x.Code);
@@ -28,7 +28,7 @@ namespace SeldaVia.Accounting.Helpers
                     // Kind code padded to lenOfDetailLedgerKind, then 1 padded to the remaining
                     // digits: kind 12, lengths 6 and 2 give "12"+"0001" = 120001.
                     newDlCode =
-                        Convert.ToInt64(detailLedgerKindCode.Code.ToString().PadLeft(lenOfDetailLedgerKind, '0') +
+                        Convert.ToInt64(detailLedgerKind.Code.ToString().PadLeft(lenOfDetailLedgerKind, '0') +
                                   1.ToString().PadLeft(lenOfDetailLedger - lenOfDetailLedgerKind, '0'));
                 }
                 else
